@@ -1,0 +1,15 @@
+namespace MatchSolitaire.Protocol
+{
+	public enum EventStatus
+	{
+		/// <summary>
+		/// Members take implicit values from zero, so Inactive is the default.
+		/// </summary>
+		Inactive,
+
+        ActiveOpen,
+        ActiveClosed,
+
+        Complete
+	}
+}

@@ -1,0 +1,11 @@
+namespace NorreTo.Game
+{
+	public enum SceneTransitionMode
+	{
+		/// <summary>
+		/// Members take implicit values from zero, so their order must not change.
+		/// </summary>
+		Forward,
+		Back
+	}
+}

@@ -1,0 +1,7 @@
+namespace NorreTo.Messaging
+{
+	public interface IMessageSignerFactory
+	{
+		IMessageSigner CreateInstance();
+	}
+}
