@@ -33,6 +33,13 @@ namespace MatchSolitaire.Client
             0x00
         };
 
+        // The GAME_API_URL and GAME_API_PUBLIC_KEY settings (environment variables, the key in
+        // Base64) replace the address and the key above; read before Instance is created.
+        static readonly string ConfiguredServiceAddress =
+            Environment.GetEnvironmentVariable("GAME_API_URL") ?? ServiceAddress;
+        static readonly byte[] ConfiguredPublicKey = Environment.GetEnvironmentVariable("GAME_API_PUBLIC_KEY") is string publicKey
+            ? Convert.FromBase64String(publicKey) : EncryptedSessionPublicKey;
+
         const string AccessTokenKey = "accessToken";
         const string ProofKeyKey = "proofKey";
 
@@ -73,8 +80,8 @@ namespace MatchSolitaire.Client
 
         GameClient()
         {
-            _messagingClient = new HttpMessagingClient(GetUserAgent(), ProtocolVersion, EncryptedSessionPublicKey);
-            _serviceAddress = new Uri(ServiceAddress);
+            _messagingClient = new HttpMessagingClient(GetUserAgent(), ProtocolVersion, ConfiguredPublicKey);
+            _serviceAddress = new Uri(ConfiguredServiceAddress);
             // Relative resolution keeps the "api/" segment only because the base address ends with
             // a slash. Without that slash, "rst.ashx" would replace "api" in the path.
             _rstEndpointAddress = new Uri(_serviceAddress, "rst.ashx");
@@ -95,7 +102,7 @@ namespace MatchSolitaire.Client
         {
             // The field is set to null afterwards, so any later request on this instance fails
             // instead of using a disposed client.
-            _messagingClient.Dispose();
+            ((IDisposable)_messagingClient).Dispose();
             _messagingClient = null;
         }
 
@@ -158,7 +165,7 @@ namespace MatchSolitaire.Client
                 accessTokenBytes = Settings.Instance.AccessToken;
                 proofKeyBytes = Settings.Instance.ProofKey;
             }
-            IMessageSigner messageSigner = null;
+            IMessageSignerFactory messageSigner = null;
             // A signer with the proof key is used only when both values exist. Otherwise the
             // message is signed with the app secret alone and carries a null or partial access
             // token.
@@ -512,7 +519,7 @@ namespace MatchSolitaire.Client
             if (HasValidCredentials) {
                 var request = new StatsRequestMessage() {
                     JourneyLevel = journeyLevel,
-                    RequestFlags = requestHistogramData ? StatsRequestFlags.HistogramData : 0
+                    RequestFlags = requestHistogramData ? StatsRequestFlags.Histogram : 0
                 };
                 var response = new StatsResponseMessage();
                 try {

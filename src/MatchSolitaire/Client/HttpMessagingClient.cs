@@ -9,6 +9,7 @@ using NorreTo.Messaging;
 using NorreTo.Serialization.PortableBinary;
 using NorreTo.Diagnostics;
 using MatchSolitaire.Protocol;
+using Authorization = MatchSolitaire.Protocol.Authorization;
 
 namespace MatchSolitaire.Client
 {
@@ -146,7 +147,7 @@ namespace MatchSolitaire.Client
             MessageCredentials credentials,
             MessageBody request,
             TResponse response,
-            bool encrypt,
+            bool encrypt = false,
             int retryCount = /* no retry */ 0) where TResponse : MessageBody
         {
             Trace.Write("SendMessage");

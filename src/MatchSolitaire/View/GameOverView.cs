@@ -954,7 +954,7 @@ namespace MatchSolitaire.View
             _characterAnimation.Start(
                 from: 500, 
                 to: 0, 
-                startDelay: TimeSpan.FromMilliseconds(200), 
+                beginTime: TimeSpan.FromMilliseconds(200), 
                 duration: TimeSpan.FromMilliseconds(750),
                 () => _characterTranslation = 0);
 

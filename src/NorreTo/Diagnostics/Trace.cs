@@ -60,6 +60,38 @@ namespace NorreTo.Diagnostics
             WriteInternal(tag, exception, formatString, args);
         }
 
+        /// <summary>
+        /// Trace a point in the code without a tag (logged with tag 0).
+        /// </summary>
+        public static void Write()
+        {
+            WriteInternal(0u, null, null);
+        }
+
+        /// <summary>
+        /// Trace an exception from a catch block without a tag (logged with tag 0).
+        /// </summary>
+        public static void Write(Exception e)
+        {
+            WriteInternal(0u, e, null);
+        }
+
+        /// <summary>
+        /// Trace a generic string without a tag (logged with tag 0).
+        /// </summary>
+        public static void Write(string message)
+        {
+            WriteInternal(0u, null, message, null);
+        }
+
+        /// <summary>
+        /// Trace a formatted string without a tag (logged with tag 0).
+        /// </summary>
+        public static void Write(string formatString, params object[] args)
+        {
+            WriteInternal(0u, null, formatString, args);
+        }
+
         public static void WriteIf(uint tag, bool condition)
         {
             if (condition)

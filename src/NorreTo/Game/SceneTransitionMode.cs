@@ -6,6 +6,11 @@ namespace NorreTo.Game
 		/// Members take implicit values from zero, so their order must not change.
 		/// </summary>
 		Forward,
-		Back
+		Back,
+
+		/// <summary>
+		/// A transition to a scene: the same value as Forward.
+		/// </summary>
+		To = Forward
 	}
 }

@@ -13,6 +13,15 @@ namespace NorreTo.Library
         /// </summary>
         public static readonly ErrorCode Success = 0;
         /// <summary>
+        /// No error: the same value as Success.
+        /// </summary>
+        public static readonly ErrorCode None = 0;
+        /// <summary>
+        /// The operation is not valid in the current state (the HRESULT of InvalidOperationException,
+        /// 0x80131509); negative like the other failures, so it is told apart from positive codes.
+        /// </summary>
+        public static readonly ErrorCode InvalidOperation = unchecked((int)0x80131509);
+        /// <summary>
         /// Equals int.MinValue, returned for a default instance that was never assigned a value.
         /// </summary>
         private const int DefaultValue = unchecked((int) 0x80000000);
