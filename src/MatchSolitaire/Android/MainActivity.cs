@@ -36,7 +36,7 @@ namespace MatchSolitaire.Android
         )]
     [IntentFilter(["android.intent.action.VIEW"],
         Categories = ["android.intent.category.DEFAULT", "android.intent.category.BROWSABLE"],
-        DataSchemes = ["http", "https"], DataHosts = ["cards.example", "www.cards.example"],
+        DataSchemes = ["http", "https"], DataHosts = ["cardlinks.example", "downloads.example", "gift-redeem.example"],
         DataPathPrefixes = ["/play", "/download", "/redeem"], AutoVerify = true)]
     public class MainActivity : AndroidGameActivity, View.IOnApplyWindowInsetsListener, View.IOnSystemUiVisibilityChangeListener, IStartActivity
     {
@@ -161,9 +161,6 @@ namespace MatchSolitaire.Android
             SetContentView(_mainLayout);
             UpdateGameMargins();
             _game.Started += Game_Started;
-            // Run starts the game loop; Started fires later and removes the splash.
-            _game.Run();
-
             // The AdManager can only have a single delegate at a time.
             // (Specifically when a resume occurs after a user is done
             // viewing an ad.)  When scenes are set up they take the
@@ -179,6 +176,9 @@ namespace MatchSolitaire.Android
                 // container is added.
                 AdManager.Instance.LoadBannerAd();
             }
+
+            // Run starts the game loop; Started fires later and removes the splash.
+            _game.Run();
         }
 
         private void Game_Started(object? sender, EventArgs e)

@@ -354,7 +354,7 @@ namespace MatchSolitaire.Model
                     valid = true;
                 }
             }
-            else if (moveType == CardMoveType.Packing)
+            else if (moveType == CardMoveType.Move)
             {
                 if (_moveRule.IsMoveValid(move.Sources[0], move.Destination))
                 {
@@ -399,7 +399,7 @@ namespace MatchSolitaire.Model
                     valid = true;
                 }
             }
-            else if (moveType == CardMoveType.Packing)
+            else if (moveType == CardMoveType.Move)
             {
                 if (_moveRule.IsMoveValid(move.Sources[0], move.Destination))
                 {
@@ -443,7 +443,7 @@ namespace MatchSolitaire.Model
                 {
                     this.DealNextRow(isRedo: isRedo);
                 }
-                else if (moveType == CardMoveType.Packing || moveType == CardMoveType.Match)
+                else if (moveType == CardMoveType.Move || moveType == CardMoveType.Match)
                 {
                     bool hasFlippedCard = false;
                     // One flag per source records which column turned up a face-down card, so undo
@@ -664,7 +664,7 @@ namespace MatchSolitaire.Model
                         Board.StockStack.Add(card);
                     }
                 }
-                else if (moveType == CardMoveType.Packing || moveType == CardMoveType.Match)
+                else if (moveType == CardMoveType.Move || moveType == CardMoveType.Match)
                 {
                     // Sources are restored in reverse, so the last card moved to the destination
                     // goes back first.
@@ -848,7 +848,7 @@ namespace MatchSolitaire.Model
         #endregion
 
         #region Generate/Deal Cards
-        public void Generate(int seed, CollectibleId[] collectibleIds, CardSuit? overrideSuit = null)
+        public void Generate(int seed, CollectibleId[] collectibleIds = null, CardSuit? overrideSuit = null)
         {
             if (overrideSuit != null)
             {
@@ -871,7 +871,7 @@ namespace MatchSolitaire.Model
 
             this.Seed = seed;
 
-            var random = new RandomSequenceGenerator(seed, realTime: false);
+            var random = new RandomSequenceGenerator(seed, allowBias: false);
 
             this.SingleSuit = (CardSuit) startSuit;
 
@@ -1443,7 +1443,7 @@ namespace MatchSolitaire.Model
             foreach (var move in _moves)
             {
                 // only count powerups, not regular packing, match or deal moves
-                if (move.MoveType != CardMoveType.Packing &&
+                if (move.MoveType != CardMoveType.Move &&
                     move.MoveType != CardMoveType.Match &&
                     move.MoveType != CardMoveType.Deal)
                 {

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Text;
 using NorreTo.Library;
 using NorreTo.Serialization;
-using UriExtensions = MatchSolitaire.Extensions.UriExtensions;
 
 namespace MatchSolitaire.Model
 {
@@ -492,10 +491,19 @@ namespace MatchSolitaire.Model
                 value = GameType.Open;
                 while (TryPeekNext(out char ch))
                 {
-                    if (ch == '+' || ch == '-' || ch == 'c' || ch == 'C' || ch == '#' || ch == ' ' || ch == '\t')
+                    if (ch == '-' || ch == 'c' || ch == 'C')
                     {
                         // Flags are OR'd, so a repeated letter has no further effect.
                         value |= GameType.Closed;
+                    }
+                    else if (ch == '+' || ch == '#' || ch == ' ' || ch == '\t')
+                    {
+                        // The open marker of the identifier form and the separators before the
+                        // seed add no flag.
+                    }
+                    else if (ch == 'a' || ch == 'A')
+                    {
+                        value |= GameType.ItemCollect;
                     }
                     else if (ch == 'h' || ch == 'H')
                     {

@@ -480,7 +480,7 @@ namespace MatchSolitaire.Model
 
         /// <summary>
         /// Moves are equal by type, same destination object and same source objects; Deal ignores
-        /// sources, and a Peg only compares its first source.
+        /// sources, and a plain Move only compares its first source.
         /// </summary>
         private bool EqualsMove(CardMove move, CardMove other) {
             if (move.MoveType != other.MoveType || !ReferenceEquals(move.Destination, other.Destination)) {
@@ -489,7 +489,7 @@ namespace MatchSolitaire.Model
             if (move.MoveType == CardMoveType.Deal) {
                 return true;
             }
-            if (move.MoveType == CardMoveType.Peg) {
+            if (move.MoveType == CardMoveType.Move) {
                 return ReferenceEquals(move.Sources[0], other.Sources[0]);
             }
             if (move.MoveType == CardMoveType.Match) {
@@ -663,7 +663,7 @@ namespace MatchSolitaire.Model
                         priority += 0.25f;
                         break;
                     }
-                case CardMoveType.Peg:
+                case CardMoveType.Move:
                     {
                         var moveSource = move.Sources[0];
 

@@ -92,10 +92,11 @@ namespace MatchSolitaire.Model
                             runCount = (runCount << 4) + nibbleEnumerator.Current;
                         }
                         // The run count includes the move already emitted before the run marker,
-                        // so only runCount-1 copies are added.
+                        // so only runCount-1 copies are added. Each copy is its own move, since a
+                        // move records its own undo options when played.
                         for (int i = 1; i < runCount; i++)
                         {
-                            moves.Add(previousMove);
+                            moves.Add(CardMove.Move(previousMove.Sources[0], previousMove.Destination));
                         }
                     }
                     else
@@ -403,7 +404,7 @@ namespace MatchSolitaire.Model
                                 int runCount = int.Parse(runString.ToString());
                                 for (int i = 1; i < runCount; i++)
                                 {
-                                    moves.Add(lastMove);
+                                    moves.Add(CardMove.Move(lastMove.Sources[0], lastMove.Destination));
                                 }
                                 break;
                             }

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace MatchSolitaire.Model
 {
     /// <summary>
-    /// Builds the fixed, non-random deals for the three tutorial levels, each a single suit on a
-    /// three-column, one-row open layout.
+    /// Builds the fixed, non-random deals for the three tutorial levels, each an open game of
+    /// three-card matches in a single suit, dealt over the derived four columns.
     /// </summary>
     public static class TutorialGame
     {
@@ -33,9 +33,9 @@ namespace MatchSolitaire.Model
             cards.Add(new Card(CardSuit.Hearts, CardValue.Three));
             cards.Add(new Card(CardSuit.Hearts, CardValue.Four));
             cards.Add(new Card(CardSuit.Hearts, CardValue.Three));
-            // lockedPairs 5 sits beside sixteen slots, fifteen cards and one null; this count and
+            // deckCount 5 sits beside sixteen slots, fifteen cards and one null; this count and
             // the list have to be changed together.
-            var parameters = CardGameParameters.Create(columns: 3, rows: 1, lockedPairs: 5, GameType.Open);
+            var parameters = CardGameParameters.Create(matchSize: 3, suitCount: 1, deckCount: 5, GameType.Open);
             var game = CardGame.Create(parameters);
             // SingleSuit is set before Deal, so the suit is already fixed when the cards are
             // placed.
@@ -64,8 +64,8 @@ namespace MatchSolitaire.Model
             cards.Add(new Card(CardSuit.Diamonds, CardValue.Three));
             cards.Add(new Card(CardSuit.Diamonds, CardValue.Two));
             cards.Add(new Card(CardSuit.Diamonds, CardValue.Three));
-            // lockedPairs 3 here against nine cards.
-            var parameters = CardGameParameters.Create(columns: 3, rows: 1, lockedPairs: 3, GameType.Open);
+            // deckCount 3 here against nine cards.
+            var parameters = CardGameParameters.Create(matchSize: 3, suitCount: 1, deckCount: 3, GameType.Open);
             var game = CardGame.Create(parameters);
             game.SingleSuit = CardSuit.Diamonds;
             game.Deal(cards, collectibles);
@@ -95,7 +95,7 @@ namespace MatchSolitaire.Model
             cards.Add(new Card(CardSuit.Spades, CardValue.Three));
             cards.Add(new Card(CardSuit.Spades, CardValue.Four));
             cards.Add(new Card(CardSuit.Spades, CardValue.Three));
-            var parameters = CardGameParameters.Create(columns: 3, rows: 1, lockedPairs: 5, GameType.Open);
+            var parameters = CardGameParameters.Create(matchSize: 3, suitCount: 1, deckCount: 5, GameType.Open);
             var game = CardGame.Create(parameters);
             game.SingleSuit = CardSuit.Spades;
             game.Deal(cards, collectibles);

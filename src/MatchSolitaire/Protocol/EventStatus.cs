@@ -10,6 +10,11 @@ namespace MatchSolitaire.Protocol
         ActiveOpen,
         ActiveClosed,
 
-        Complete
+        Complete,
+
+        /// <summary>
+        /// The server runs no team event for this player; the event button stays hidden.
+        /// </summary>
+        Disabled
 	}
 }

@@ -1,10 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using NorreTo.Audio;
 using NorreTo.Diagnostics;
 using NorreTo.Game;
-using NorreTo.Processes;
 using MatchSolitaire.ViewModel;
 
 namespace MatchSolitaire.View
@@ -325,7 +323,7 @@ namespace MatchSolitaire.View
                         Angle.Zero,
                         Origin.TopLeft,
                         scale,
-                        sourceArea: overlaySourceArea);
+                        sourceBounds: overlaySourceArea);
                 }
 
                 if (_statisticsLine1TextInfo.Text != null)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NorreTo.Collections;
 using Microsoft.Xna.Framework;
 
 namespace MatchSolitaire.View

@@ -146,8 +146,8 @@ namespace MatchSolitaire.View
 
             Visible = true;
 
-            // The voice-over is optional; StringKey.None means the music plays alone.
-            if (info.VoiceOverKey != StringKey.None)
+            // The voice-over is optional; VoiceOverKey.None means the music plays alone.
+            if (info.VoiceOverKey != VoiceOverKey.None)
             {
                 Theme.VoiceOverManager.Play(info.VoiceOverKey);
             }

@@ -255,7 +255,7 @@ namespace MatchSolitaire.View
                 // restore button show in the right places.
                 InvalidateLayout();
 
-                SoundPlayerQueue.Default.Play(Theme.ChallengeWinMusic, stopAll: false);
+                SoundPlayerQueue.Default.Play(Theme.ChallengeWinMusic, loop: false);
 
                 if (cutSceneInfo.VoiceOverKey != VoiceOverKey.None)
                 {
@@ -309,8 +309,8 @@ namespace MatchSolitaire.View
             {
                 // Visible is cleared only after the fade ends, so the buttons stay hit-testable
                 // while they fade.
-                _backButton.FadeTo(0, TimeSpan.Zero, TimeSpan.FromMilliseconds(FadeOutSeconds * 1000), onCompleted: () => _backButton.Visible = false);
-                _shareButton.FadeTo(0, TimeSpan.Zero, TimeSpan.FromMilliseconds(FadeOutSeconds * 1000), onCompleted: () => _shareButton.Visible = false);
+                _backButton.FadeTo(0, TimeSpan.Zero, TimeSpan.FromMilliseconds(FadeOutSeconds * 1000), finish: () => _backButton.Visible = false);
+                _shareButton.FadeTo(0, TimeSpan.Zero, TimeSpan.FromMilliseconds(FadeOutSeconds * 1000), finish: () => _shareButton.Visible = false);
             }
             else
             {

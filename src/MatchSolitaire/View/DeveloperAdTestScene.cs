@@ -6,7 +6,6 @@ using NorreTo.Game;
 using MatchSolitaire.ViewModel;
 using NorreTo.Library;
 using NorreTo.PlatformServices;
-using NorreTo.UI.Data;
 using Microsoft.Xna.Framework;
 using System.Diagnostics;
 using System.Threading.Tasks;

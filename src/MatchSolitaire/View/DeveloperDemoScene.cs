@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Threading.Tasks;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
+using NorreTo.Library;
 using MatchSolitaire.Model;
 using MatchSolitaire.ViewModel;
 
@@ -43,6 +44,7 @@ namespace MatchSolitaire.View
 			_dialogsButton = AddButton("DIALOGS", string.Empty, null, Dialogs_Pressed);
 			AddButton("RESET DAILY", null, null, ResetDaily_Pressed);
 			AddButton("COMPLETE DAILY", null, null, CompleteDaily_Pressed);
+			AddButton("FURTHEST LEVEL", null, null, SafeAsync.Action(FurthestLevel_Pressed));
 		}
 		#endregion
 

@@ -59,9 +59,9 @@ namespace MatchSolitaire.View
 
             // The levels are 1-based: 1, 2 and 3 map to these buttons and to
             // GetDifficultyDescription.
-            AddButton(LocalizableString.DidLocalize(Difficulty1Name), image: Theme.EasyIconTexture, tappedAction: () => SetDifficultyLevel(1), imageTintColor: Color.White);
-            AddButton(LocalizableString.DidLocalize(Difficulty2Name), image: Theme.MediumIconTexture, tappedAction: () => SetDifficultyLevel(2), imageTintColor: Color.White);
-            AddButton(LocalizableString.DidLocalize(Difficulty3Name), image: Theme.HardIconTexture, tappedAction: () => SetDifficultyLevel(3), imageTintColor: Color.White);
+            AddButton(LocalizableString.DidLocalize(Difficulty1Name), icon: Theme.EasyIconTexture, action: () => SetDifficultyLevel(1), iconTint: Color.White);
+            AddButton(LocalizableString.DidLocalize(Difficulty2Name), icon: Theme.MediumIconTexture, action: () => SetDifficultyLevel(2), iconTint: Color.White);
+            AddButton(LocalizableString.DidLocalize(Difficulty3Name), icon: Theme.HardIconTexture, action: () => SetDifficultyLevel(3), iconTint: Color.White);
 
             if (IncludeInstructions)
             {

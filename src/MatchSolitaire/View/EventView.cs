@@ -327,7 +327,7 @@ namespace MatchSolitaire.View
          
          // The modal is registered only after any first-time hints have been awaited, so the
          // instruction dialogs are shown before the overlay takes the modal slot.
-         this.Scene!.SetModalControl(this, true, this.Theme.ControlBackgroundColor, modalClickDismisses: true);
+         this.Scene!.SetModalControl(this, true, this.Theme.ControlBackgroundColor, animateBlur: true);
       }
 
       private async Task ShowHint()
@@ -336,7 +336,7 @@ namespace MatchSolitaire.View
          {
             if (!HintFlags.HasShownTeamEventChooseHint)
             {
-               await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("JOIN A TEAM TO PLAY IN THE WEEKLY TEAM EVENT!"), buttonLabel: LocalizableString.Localize("GOT IT"));
+               await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("JOIN A TEAM TO PLAY IN THE WEEKLY TEAM EVENT!"), buttonText: LocalizableString.Localize("GOT IT"));
                // Each hint flag is set only after its dialogs have been awaited, so a hint
                // interrupted before the last GOT IT is shown again next time.
                HintFlags.HasShownTeamEventChooseHint.Value = true;
@@ -346,9 +346,9 @@ namespace MatchSolitaire.View
          {
             if (!HintFlags.HasShownTeamEventTicketHint)
             {
-               await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("BUY A TICKET TO ENTER THE TEAM EVENT AND PLAY FOR THE JACKPOT!"), buttonLabel: LocalizableString.Localize("GOT IT"));
-               await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("TICKET SALES GO TO THE JACKPOT WHICH IS SPLIT BY THE WINNING TEAM."), buttonLabel: LocalizableString.Localize("GOT IT"));
-               await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("YOU CAN STILL PLAY FOR YOUR TEAM WITHOUT A TICKET, BUT YOU WON'T BE ELIGIBLE FOR A PRIZE."), buttonLabel: LocalizableString.Localize("GOT IT"));
+               await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("BUY A TICKET TO ENTER THE TEAM EVENT AND PLAY FOR THE JACKPOT!"), buttonText: LocalizableString.Localize("GOT IT"));
+               await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("TICKET SALES GO TO THE JACKPOT WHICH IS SPLIT BY THE WINNING TEAM."), buttonText: LocalizableString.Localize("GOT IT"));
+               await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("YOU CAN STILL PLAY FOR YOUR TEAM WITHOUT A TICKET, BUT YOU WON'T BE ELIGIBLE FOR A PRIZE."), buttonText: LocalizableString.Localize("GOT IT"));
                HintFlags.HasShownTeamEventTicketHint.Value = true;
             }
          }
@@ -356,7 +356,7 @@ namespace MatchSolitaire.View
          {
             if (!HintFlags.HasShownTeamEventScoringHint)
             {
-               await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("ALL THE COINS YOU COLLECT DURING THE EVENT BRING YOUR TEAM CLOSER TO VICTORY!"), buttonLabel: LocalizableString.Localize("GOT IT"));
+               await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("ALL THE COINS YOU COLLECT DURING THE EVENT BRING YOUR TEAM CLOSER TO VICTORY!"), buttonText: LocalizableString.Localize("GOT IT"));
                HintFlags.HasShownTeamEventScoringHint.Value = true;
             }
          }
@@ -404,7 +404,7 @@ namespace MatchSolitaire.View
          // Show a hint the first time the event results are dismissed
          if (_completeLayout.Visible && !HintFlags.HasShownTeamEventNextHint)
          {
-            await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("COME BACK FOR A NEW TEAM EVENT EVERY WEEKEND!"), buttonLabel: LocalizableString.Localize("GOT IT"));
+            await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("COME BACK FOR A NEW TEAM EVENT EVERY WEEKEND!"), buttonText: LocalizableString.Localize("GOT IT"));
             HintFlags.HasShownTeamEventNextHint.Value = true;
          }
       }
@@ -639,7 +639,7 @@ namespace MatchSolitaire.View
                // view to see the updated state; the failure is only reported, not shown.
                if (success)
                {
-                  await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("DON'T FORGET TO CLAIM YOUR PRIZE IF YOUR TEAM WINS THE EVENT!"), buttonLabel: LocalizableString.Localize("GOT IT"));
+                  await this.StartScene.ShowInstructionsAsync(LocalizableString.Localize("DON'T FORGET TO CLAIM YOUR PRIZE IF YOUR TEAM WINS THE EVENT!"), buttonText: LocalizableString.Localize("GOT IT"));
                }
             }
             else
@@ -648,7 +648,7 @@ namespace MatchSolitaire.View
                // is the shortfall. For example, a balance of 40 against a 100 coin ticket gives
                // -60 and the message asks for 60 more coins.
                string label = LocalizableString.FormatPlural("YOU NEED {0} MORE COIN TO BUY THIS TICKET!", "YOU NEED {0} MORE COINS TO BUY THIS TICKET!", Math.Abs(balanceAfterBuy));
-               await this.StartScene.ShowInstructionsAsync(label, buttonLabel: LocalizableString.Localize("GOT IT"));
+               await this.StartScene.ShowInstructionsAsync(label, buttonText: LocalizableString.Localize("GOT IT"));
             }
          }
          catch (Exception ex)

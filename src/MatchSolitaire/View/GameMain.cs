@@ -15,7 +15,6 @@ using MatchSolitaire.Client;
 using MatchSolitaire.Model;
 using MatchSolitaire.Localization;
 using MatchSolitaire.ViewModel;
-using MatchSolitaire.ViewModel.Journey;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 
@@ -28,8 +27,8 @@ namespace MatchSolitaire.View
     internal sealed class GameMain : GameBase
     {
         internal static readonly Uri PlayLaunchUriBase = CardGameParameters.GameUriBase;
-        internal static readonly Uri InvitationLaunchUriBase = new Uri("https://game.example/download/");
-        internal static readonly Uri RedeemLaunchUriBase = new Uri("https://game.example/redeem/");
+        internal static readonly Uri InvitationLaunchUriBase = new Uri("https://downloads.example/download/");
+        internal static readonly Uri RedeemLaunchUriBase = new Uri("https://gift-redeem.example/redeem/");
         internal static GameMain GameInstance;
 
         public GameMain()

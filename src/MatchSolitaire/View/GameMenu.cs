@@ -162,16 +162,4 @@ namespace MatchSolitaire.View
             }
         }
     }
-
-    #region Game Menu Button
-    public enum GameMenuButton
-    {
-        Difficulty,
-        Restart,
-        Hint,
-        Solve,
-        SkipGame,
-        Quit,
-    }
-    #endregion
 }

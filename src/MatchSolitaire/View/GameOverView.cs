@@ -652,10 +652,10 @@ namespace MatchSolitaire.View
                 _subtitleLabel.Text = quote;
                 // The note fades in after 2750 ms, over 500 ms. Visible is set only when the fade
                 // completes, so the label stays hidden until then.
-                _subtitleLabel.FadeFrom(0, 1, TimeSpan.FromMilliseconds(2750), TimeSpan.FromMilliseconds(500), OnFinished: () =>
+                _subtitleLabel.FadeFrom(0, 1, TimeSpan.FromMilliseconds(2750), TimeSpan.FromMilliseconds(500), finish: () =>
                 {
                     _subtitleLabel.Visible = true;
-                }, Easing: new CubicEase(EasingMode.EaseIn));
+                }, ease: new CubicEase(EasingMode.EaseIn));
             }
         }
 
@@ -1025,7 +1025,7 @@ namespace MatchSolitaire.View
             var undos = 0;
             foreach (var move in moves)
             {
-                if (move.MoveType != CardMoveType.None && move.MoveType != CardMoveType.Match && move.MoveType != CardMoveType.Deal)
+                if (move.MoveType != CardMoveType.Move && move.MoveType != CardMoveType.Match && move.MoveType != CardMoveType.Deal)
                 {
                     undos++;
                 }

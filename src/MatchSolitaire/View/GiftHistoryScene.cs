@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
+using Controls = NorreTo.Game.Controls;
 using MatchSolitaire.Analytics;
 using MatchSolitaire.Client;
 using MatchSolitaire.Protocol;
@@ -142,7 +143,7 @@ namespace MatchSolitaire.View
 		{
 			var layout = _scrollView.Content;
 			var promoCodeResult = await GameClient.Instance.TryGetPromoHistoryAsync();
-			if (promoCodeResult.ErrorCode == SyncProgressErrorCode.OK)
+			if (promoCodeResult.ErrorCode == ErrorCode.Success)
 			{
 				foreach (var promoInfo in promoCodeResult.PromoInfos)
 				{

@@ -1,5 +1,6 @@
 using NorreTo.Game;
 using NorreTo.Game.Controls;
+using Controls = NorreTo.Game.Controls;
 using MatchSolitaire.Client;
 using MatchSolitaire.ViewModel;
 using NorreTo.Library;
@@ -194,7 +195,7 @@ namespace MatchSolitaire.View
 			if (coinCount > 0)
 			{
 				var result = await GameClient.Instance.TryCreatePromoCodeAsync(coinCount);
-				if (result.ErrorCode == SyncProgressErrorCode.OK)
+				if (result.ErrorCode == ErrorCode.Success)
 				{
 					var promoCode = result.PromoCode;
 

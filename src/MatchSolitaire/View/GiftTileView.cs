@@ -4,8 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
-using NorreTo.Game.Graphics;
-using NorreTo.Game.Primitives;
 using MatchSolitaire.ViewModel;
 
 namespace MatchSolitaire.View

@@ -44,12 +44,12 @@ namespace MatchSolitaire.View
             {
                 _handTexture = Theme.FingerUpTexture;
                 TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
-                TranslateTo(cardView.Position, TimeSpan.Zero, duration, finished: () =>
+                TranslateTo(cardView.Position, TimeSpan.Zero, duration, endAction: () =>
                 {
                     _handTexture = Theme.FingerDownTexture;
                     // TrySetResult tolerates the finished callback running more than once.
                     tcs.TrySetResult(true);
-                }, easingFunction: _moveEase);
+                }, ease: _moveEase);
                 return tcs.Task;
             }
             else

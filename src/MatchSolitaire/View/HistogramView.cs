@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using NorreTo.Library;
 using NorreTo.Game;
-using NorreTo.Game.Graphics;
-using NorreTo.Game.Primitives;
 
 namespace MatchSolitaire.View
 {

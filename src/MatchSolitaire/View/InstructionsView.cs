@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using NorreTo.Audio;
 using NorreTo.Diagnostics;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
@@ -334,8 +333,7 @@ namespace MatchSolitaire.View
                 Vector2.One,
                 TimeSpan.Zero,
                 TimeSpan.FromMilliseconds(250),
-                exaggeration: null,
-                easingFunction: new CubicEase(EasingMode.EaseOut));
+                ease: new CubicEase(EasingMode.EaseOut));
         }
 
         void Hide()

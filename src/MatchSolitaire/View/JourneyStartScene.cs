@@ -551,8 +551,8 @@ namespace MatchSolitaire.View
 
             // The background may blur only while the scene is enabled.
             bool blurAllowed = Enabled;
-            await _instructionsView.ShowAsync(text, buttonText, blurAllowed: blurAllowed,
-                blurBackground: blurBackground, translation: translation, closeAfter: closeAfter,
+            await _instructionsView.ShowAsync(text, buttonText,
+                blurBackground: blurAllowed ? blurBackground : false, translation: translation, closeAfter: closeAfter,
                 isTriviaStyle: isTriviaStyle);
         }
 
@@ -816,13 +816,13 @@ namespace MatchSolitaire.View
                 // before the scaling.
                 sourceControl.ScaleTo(new Vector2(0.8f), TimeSpan.Zero,
                     TimeSpan.FromMilliseconds(500 * speedMultiplier),
-                    postAction: () =>
+                    finish: () =>
                     {
                         sourceControl.ScaleTo(new Vector2(1f), TimeSpan.Zero,
                             TimeSpan.FromMilliseconds(100 * speedMultiplier),
-                            postAction: () => { _particleEmitter.TriggerSparkleEffect(sourceControlBounds); },
-                            easing: new CubicEase(EasingMode.EaseIn));
-                    }, easing: new CubicEase(EasingMode.EaseOut));
+                            finish: () => { _particleEmitter.TriggerSparkleEffect(sourceControlBounds); },
+                            ease: new CubicEase(EasingMode.EaseIn));
+                    }, ease: new CubicEase(EasingMode.EaseOut));
             }
 
             // For high numbers of count, we group the sprites up.

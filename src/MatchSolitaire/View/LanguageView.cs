@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Globalization;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
-using NorreTo.Game.Primitives;
 using MatchSolitaire.ViewModel;
 using MatchSolitaire.Localization;
 

@@ -164,7 +164,7 @@ namespace MatchSolitaire.View
         async Task CreateLinkCodeAsync()
         {
             var result = await GameClient.Instance.TryCreateLinkCodeAsync();
-            if (result.ErrorCode == ResultCode.SUCCESS)
+            if (result.ErrorCode == ErrorCode.Success)
             {
                 // Add a check digit so the user gets immediate feedback if they transcribe it incorrectly or something
                 _codeLabel.Text = VerhoeffCheckDigitEncoding.EncodeValueWithCheckDigit(result.LinkCode);

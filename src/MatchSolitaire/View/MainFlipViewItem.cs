@@ -542,11 +542,11 @@ namespace MatchSolitaire.View
                 await StartScene.ShowInstructionsAsync(
                     LocalizableString.Localize(
                         "THE DAILY CHALLENGE STARTS OFF EASY ON MONDAY AND GETS HARDER THROUGHOUT THE WEEK!"),
-                    actionText: LocalizableString.Localize("GOT IT"));
+                    buttonText: LocalizableString.Localize("GOT IT"));
 
                 await StartScene.ShowInstructionsAsync(
                     LocalizableString.Localize("WIN MULTIPLE DAYS IN A ROW FOR A BIGGER BONUS!"),
-                    actionText: LocalizableString.Localize("LET'S PLAY!"));
+                    buttonText: LocalizableString.Localize("LET'S PLAY!"));
             }
 
             var series = _dailyButton.Series;
@@ -735,9 +735,8 @@ namespace MatchSolitaire.View
             if (quote != null)
             {
                 await StartScene.ShowInstructionsAsync(
-                    localizableString: quote,
-                    duration: TimeSpan.FromSeconds(5),
-                    allowCombine: true);
+                    text: quote,
+                    closeAfter: TimeSpan.FromSeconds(5));
             }
         }
 

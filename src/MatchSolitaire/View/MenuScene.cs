@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using NorreTo.Game;
-using NorreTo.Game.Graphics;
 
 namespace MatchSolitaire.View
 {

@@ -133,7 +133,7 @@ namespace MatchSolitaire.View
 			}
 		}
 
-		public void Show(string message, TextureAsset icon)
+		public void Show(string message = null, TextureAsset icon = null)
 		{
 			_isHiding = false;
 			ApplyTheme();

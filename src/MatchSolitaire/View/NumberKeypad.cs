@@ -6,7 +6,6 @@ using NorreTo.Game;
 using NorreTo.Game.Controls;
 using NorreTo.Library;
 using MatchSolitaire.Model;
-using MatchSolitaire.Properties;
 using MatchSolitaire.ViewModel;
 using Microsoft.Xna.Framework;
 
@@ -288,7 +287,7 @@ namespace MatchSolitaire.View
                 var filtered = new StringBuilder();
                 // Scanning stops once MaxLength digits are kept. For example, with MaxLength 4,
                 // "12-34-56" gives "1234". Text with no digits leaves the current value unchanged.
-                foreach (var c in text.GetUnicodeCodePoints())
+                foreach (var c in UnicodeExtensions.GetUnicodeCodePoints(text))
                 {
                     if (filtered.Length >= MaxLength)
                         break;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using NorreTo.Diagnostics;
 using NorreTo.Game;
-using NorreTo.Util;
 using MatchSolitaire.Model;
 using MatchSolitaire.ViewModel;
 using Microsoft.Xna.Framework;

@@ -123,7 +123,7 @@ namespace MatchSolitaire.View
 					{
 						_gameTimer.DelayMilliseconds(250, () =>
 						{
-							SoundPlayerQueue.Default.Play(MatchSolitaire.View.Theme.JackpotIntroSound, false);
+							SoundPlayerQueue.Default.Play(Theme.JackpotIntroSound, false);
 						});
 					}
 					else if (MatchSolitaire.ViewModel.Settings.Instance.IsDemoModeEnabled == false)
@@ -236,7 +236,7 @@ namespace MatchSolitaire.View
 
 				foreach (var playStackView in _playStackViews)
 				{
-					var indicatorView = new TextureSprite(MatchSolitaire.View.Theme.MoveIndicatorTexture)
+					var indicatorView = new TextureSprite(Theme.MoveIndicatorTexture)
 					{
 						Origin = Origin.Center,
 						Color = Color.White,
@@ -590,7 +590,7 @@ namespace MatchSolitaire.View
 						var cardView = source.TopCard.View;
 						sourceCardViews.Add(cardView);
 
-						if (humanize && move.MoveType == CardMoveType.MoveStack)
+						if (humanize && move.MoveType == CardMoveType.Move)
 						{
 							await _handSprite.MoveToAsync(cardView, MakeTimeSpan(cardMoveToTimeMs, speedMultiplier, randomize));
 						}
@@ -664,7 +664,7 @@ namespace MatchSolitaire.View
 							}
 						}
 					}
-					else if (move.MoveType == CardMoveType.MoveStack)
+					else if (move.MoveType == CardMoveType.Move)
 					{
 						_handSprite.StartFollowing(sourceCardViews[0]);
 					}
@@ -709,7 +709,7 @@ namespace MatchSolitaire.View
 							// 0 at a 1.25 multiplier, that is 312.5 − 200 = 112.5 ms.
 							_gameTimer.Delay(MakeTimeSpan(dealAnimationDurationMs + (dealCardDelayMs * i), speedMultiplier, false) - TimeSpan.FromMilliseconds(200), () =>
 							{
-								SoundService.Instance.Play(MatchSolitaire.View.Theme.CardDropSound);
+								SoundService.Instance.Play(Theme.CardDropSound);
 							});
 						}
 					}
@@ -731,7 +731,7 @@ namespace MatchSolitaire.View
 					}
 
 					// Drop card
-					SoundService.Instance.Play(MatchSolitaire.View.Theme.CardDropSound);
+					SoundService.Instance.Play(Theme.CardDropSound);
 
 					if (humanize)
 					{

@@ -511,7 +511,7 @@ namespace MatchSolitaire.View
 						// on these levels.
 						if (_game.SessionMoveCount >= 50)
 						{
-							ShowStuckHint();
+							ShowStuckHint(false);
 						}
 					}
 				}

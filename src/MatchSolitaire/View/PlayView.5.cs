@@ -418,7 +418,7 @@ namespace MatchSolitaire.View
                 // hint flag has been set.
                 if (!HintFlags.HasShownLongPressUndoHint)
                 {
-                    await ShowInstructionsAsync(LocalizableString.Localize("TAP AND HOLD THE UNDO BUTTON TO RESTART THE GAME"), LocalizableString.Localize("GOT IT"), false, VoiceOverKey.None, disableNavButtons: false);
+                    await ShowInstructionsAsync(LocalizableString.Localize("TAP AND HOLD THE UNDO BUTTON TO RESTART THE GAME"), LocalizableString.Localize("GOT IT"), false, VoiceOverKey.None);
                     HintFlags.HasShownLongPressUndoHint.Value = true;
                 }
                 else
@@ -611,7 +611,8 @@ namespace MatchSolitaire.View
                         {
                             Scene.Navigation.NavigateTo(SceneManager.StoreScene);
                         }
-                    }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                        // Runs on the thread that closes the dialog, the game thread, as navigation must.
+                    }, TaskContinuationOptions.OnlyOnRanToCompletion | TaskContinuationOptions.ExecuteSynchronously);
 
                 return false;
             }

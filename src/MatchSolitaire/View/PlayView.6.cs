@@ -206,7 +206,7 @@ namespace MatchSolitaire.View
 
                         foreach (CardStack stack in _game.Board.AllStacks)
                         {
-                            if (stack.StackType != CardStackType.Column)
+                            if (stack.StackType != CardStackType.Completed)
                             {
                                 int cardCount = 0;
 
@@ -279,7 +279,7 @@ namespace MatchSolitaire.View
             {
                 if (_hasMovesAvailable)
                 {
-                    StartAvailableMovesAnimation(showTutorial: !isLongPress);
+                    StartAvailableMovesAnimation();
                 }
                 else
                 {
@@ -568,7 +568,7 @@ namespace MatchSolitaire.View
                     }
                 }
 
-                ClearSelection(playSound: true);
+                ClearSelection();
             }
         }
 
@@ -662,7 +662,7 @@ namespace MatchSolitaire.View
 
                 _hintButton.Count = Journey.Main.GetItemCount(PowerUp.Hint);
                 UpdateHintButton();
-                ClearSelection(playSound: true);
+                ClearSelection();
                 UpdateHighlighter();
 
                 if (HintFlags.HasShownHintDisableHint == false || (_journeyLevel != null && _journeyLevel.LevelIndex == 5))
@@ -687,7 +687,7 @@ namespace MatchSolitaire.View
             HintLevel hintLevel = _hintGenerator.GetNextHintLevel(_game, _solutionBytes);
             bool hintRequiresPurchase = IsHintFree == false && (hintLevel > _game.HintLevel);
 
-            if (hintRequiresPurchase == true && Journey.Main.CanUseItem(PowerUp.Hint, purchaseIfNecessary: false) == false)
+            if (hintRequiresPurchase == true && Journey.Main.CanUseItem(PowerUp.Hint, withPurchase: false) == false)
             {
                 if (PowerUpPurchase(PowerUp.Hint) == false)
                 {
@@ -736,7 +736,7 @@ namespace MatchSolitaire.View
         {
             HintMode lastHintMode = _hintGenerator.HintMode;
 
-            ClearSelection(playSound: true);
+            ClearSelection();
             UpdateHighlighter();
 
             List<CardMove> undoMoves = new List<CardMove>(_hintGenerator.GetMovesToNextMatch(_game, _solutionBytes, UndoMoveAndRestorePowerup));
@@ -840,7 +840,7 @@ namespace MatchSolitaire.View
                     {
                         skipGame = (await ShowInstructionsAsync(LocalizableString.Localize("QUIT THIS GAME?"),
                             LocalizableString.Localize("YES, QUIT!"),
-                            showNoButton: true)
+                            cancelButton: true)
                             == InstructionsView.ButtonId.Ok);
                     }
                     else
@@ -849,7 +849,7 @@ namespace MatchSolitaire.View
                             + "\r\n"
                             + LocalizableString.Localize("EVERY GAME IS WINNABLE!"),
                             LocalizableString.Localize("QUIT ANYWAY!"),
-                            showNoButton: true,
+                            cancelButton: true,
                             voiceOverKey: VoiceOverKey.Hint_Winnable) == InstructionsView.ButtonId.Ok);
 
                         HintFlags.EveryGameIsWinnable.Value = true;

@@ -622,7 +622,7 @@ namespace MatchSolitaire.View
             PlayVoiceOver(voiceOverKey);
             ClearHints(ClearHintCondition.Any);
             ClearHintAfter(ClearHintCondition.Manual);
-            _instructionsView.Show(text);
+            _instructionsView.Show(text, false);
         }
 
         private async Task ShowInstructionsAsync(string text, string buttonText)

@@ -1,17 +1,12 @@
 using Android.OS;
 using DorviNor.Attribution;
 using NorreTo;
-using NorreTo.Data;
 using NorreTo.Diagnostics;
 using NorreTo.Game;
-using NorreTo.HID;
-using NorreTo.HID.Touch;
 using NorreTo.Library;
-using NorreTo.Library.Bindings;
 using MatchSolitaire.Advertising;
 using MatchSolitaire.Analytics;
 using MatchSolitaire.Model;
-using MatchSolitaire.Service;
 using MatchSolitaire.ViewModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -26,9 +21,7 @@ using System.Threading.Tasks;
 
 using Color = Microsoft.Xna.Framework.Color;
 using Point = Microsoft.Xna.Framework.Point;
-using Random = NorreTo.Library.Random;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
-using Size = Microsoft.Xna.Framework.Vector2;
 using Trace = NorreTo.Diagnostics.Trace;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 
@@ -225,7 +218,7 @@ namespace MatchSolitaire.View
                 {
                     PointAtControl(_menuButton, new Vector2(0, 35));
 
-                    await ShowInstructionsAsync(LocalizableString.Localize("YOU CAN CHANGE THE DIFFICULTY LEVEL ANYTIME IN THE GAME MENU."), LocalizableString.Localize("GOT IT"), false, playSound: false);
+                    await ShowInstructionsAsync(LocalizableString.Localize("YOU CAN CHANGE THE DIFFICULTY LEVEL ANYTIME IN THE GAME MENU."), LocalizableString.Localize("GOT IT"), false);
 
                     HintFlags.HasIntroducedDifficultySelection1.Value = true;
                 }
@@ -382,7 +375,7 @@ namespace MatchSolitaire.View
                 {
                     PointAtControl(_hintButton, new Vector2(0, 50));
 
-                    await ShowInstructionsAsync(LocalizableString.Localize("TRY A HINT IF YOU GET STUCK!"), LocalizableString.Localize("GOT IT"), false, playSound: false);
+                    await ShowInstructionsAsync(LocalizableString.Localize("TRY A HINT IF YOU GET STUCK!"), LocalizableString.Localize("GOT IT"), false);
 
                     HintFlags.HasShownHintButtonHint.Value = true;
                 }
@@ -479,14 +472,14 @@ namespace MatchSolitaire.View
             if (_stockStackView.Stack.Count > 0)
             {
                 PointAtSprite(_stockStackView, new Vector2(0, -70));
-                ClearHintAfter();
+                ClearHintAfter(ClearHintCondition.Any);
                 return;
             }
             else if (_isFreePlay && (_stuckCount == 0))
             {
                 // Only when the player accepts is the level skipped; dismissing falls through to
                 // the flashing and counting below.
-                if (await ShowInstructionsAsync(LocalizableString.Localize("NO MORE MOVES!"), LocalizableString.Localize("NEW GAME"), true, playSound: false) == InstructionsView.ButtonId.Ok)
+                if (await ShowInstructionsAsync(LocalizableString.Localize("NO MORE MOVES!"), LocalizableString.Localize("NEW GAME"), true) == InstructionsView.ButtonId.Ok)
                 {
                     SkipLevel();
                     return;

@@ -2,10 +2,11 @@ namespace MatchSolitaire.View;
 
 #region Using Directives
 
+using System;
+using System.Threading.Tasks;
 using NorreTo.Game;
 using Microsoft.Xna.Framework;
 using MatchSolitaire.Model;
-using MatchSolitaire.Resources;
 using MatchSolitaire.ViewModel;
 using Color = Microsoft.Xna.Framework.Color;
 
@@ -128,7 +129,7 @@ public sealed partial class PlayView : Control
             ClearHintAfter(clearHintCondition);
         }
 
-        _instructionsView.Show(text, fill: false, translation);
+        _instructionsView.Show(text, false, translation);
 
     }
 
@@ -199,7 +200,7 @@ public sealed partial class PlayView : Control
 
                 _instructionsView.Cancel();
 
-                PointAtControl();
+                PointAtControl(null);
 
                 // During the tutorial the rounded box stays where it is, because it highlights
                 // tutorial targets.
@@ -249,7 +250,7 @@ public sealed partial class PlayView : Control
     }
 
     //--------------------------------------------------------------------------
-    void UnlockCollectible(CardView cardView)
+    void PlayUnlockEffect(CardView cardView)
     {
         // The offset places the star effect over the goal view instead of at its top-left corner.
         _cardParticleEmitter.TriggerStarEffect(_goalView.Position + new Vector2(20,50), cardView.SuitColor.LightBaseColor);
@@ -350,7 +351,7 @@ public sealed partial class PlayView : Control
                     duration: TimeSpan.FromMilliseconds(400),
                     delay: TimeSpan.FromMilliseconds(400),
                     ease: new BackEase(EasingMode.EaseIn),
-                    finish: () =>
+                    endAction: () =>
                     {
                         collectibleSprite.IsVisible = false;
                         collectibleSprite.StopAnimation();
@@ -366,7 +367,7 @@ public sealed partial class PlayView : Control
                     duration: TimeSpan.FromMilliseconds(1000),
                     delay: TimeSpan.FromMilliseconds(400),
                     ease: new BackEase(EasingMode.EaseInOut),
-                    finish: () =>
+                    endAction: () =>
                     {
                         collectibleSprite.IsVisible = false;
                     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using NorreTo.Diagnostics;
+using Trace = NorreTo.Diagnostics.Trace;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
 using NorreTo.Library;

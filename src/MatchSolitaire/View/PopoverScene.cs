@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using NorreTo.Game;
-using NorreTo.Game.Graphics;
 using MatchSolitaire.ViewModel;
 
 namespace MatchSolitaire.View

@@ -1,7 +1,6 @@
 using System;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
-using NorreTo.Game.Styling;
 using Microsoft.Xna.Framework;
 
 namespace MatchSolitaire.View

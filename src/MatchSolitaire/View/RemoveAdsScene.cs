@@ -4,7 +4,6 @@ using NorreTo.Game;
 using NorreTo.Game.Controls;
 using NorreTo.Library;
 using MatchSolitaire.Advertising;
-using MatchSolitaire.Properties;
 using MatchSolitaire.ViewModel;
 using NorreTo.Store;
 using NorreTo.Diagnostics;

@@ -524,7 +524,7 @@ namespace MatchSolitaire.View
                 _noButton.Visible = false;
 
                 _hintLabel.ScaleFrom(Vector2.Zero, Vector2.One, TimeSpan.Zero, TimeSpan.FromMilliseconds(250),
-                                     easingFunction: new CubicEase(EasingMode.EaseOut));
+                                     ease: new CubicEase(EasingMode.EaseOut));
                 _hintLabel.Visible = true;
                 await _gameTimer.DelayAsync(TimeSpan.FromSeconds(3));
             }

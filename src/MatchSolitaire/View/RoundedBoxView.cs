@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 
-using NorreTo.Audio;
 using NorreTo.Game;
-using NorreTo.Processes;
 
 namespace MatchSolitaire.View
 {

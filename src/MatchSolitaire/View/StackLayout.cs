@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using NorreTo.Game;
 using Microsoft.Xna.Framework;
 

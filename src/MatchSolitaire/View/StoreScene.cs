@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using NorreTo.Game;
-using NorreTo.Game.Animation;
 using NorreTo.Game.Controls;
-using NorreTo.Game.Styling;
 using NorreTo.Library;
 using NorreTo.Sharing;
 using NorreTo.Store;
@@ -248,7 +246,7 @@ namespace MatchSolitaire.View
 					// A tile whose price has not loaded has a null Product and falls through
 					// without acting.
 					InAppPurchaseResult result = await InAppPurchaseManager.Instance.PurchaseProductAsync(tileView.Product);
-					if (result == InAppPurchaseResult.Purchased)
+					if (result == InAppPurchaseResult.InProgress)
 						Close();
 				}
 				finally

@@ -1,3 +1,4 @@
+using System;
 using NorreTo.Game;
 
 namespace MatchSolitaire.View;

@@ -89,7 +89,7 @@ namespace MatchSolitaire.View
         /// </summary>
         public void SetMode(ThemeMode mode)
         {
-            if (mode == ThemeMode.LightMode)
+            if (mode == ThemeMode.Light)
             {
                 NormalTextColor = new Color(255, 248, 240, 255);
                 DialogTextColor = new Color(31, 8, 65, 255);

@@ -1,6 +1,5 @@
 using MatchSolitaire.Analytics;
 using MatchSolitaire.Client;
-using MatchSolitaire.Resources;
 using MatchSolitaire.View.Popups;
 using MatchSolitaire.ViewModel;
 using Microsoft.Xna.Framework;

@@ -1,5 +1,8 @@
 namespace MatchSolitaire.ViewModel;
 
+using System;
+using System.Collections.Generic;
+
 using NorreTo.Diagnostics;
 using NorreTo.Game;
 using Microsoft.Xna.Framework;

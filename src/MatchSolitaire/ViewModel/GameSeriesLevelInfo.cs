@@ -1,5 +1,6 @@
 namespace MatchSolitaire.ViewModel;
 
+using System;
 using System.Globalization;
 using Model;
 

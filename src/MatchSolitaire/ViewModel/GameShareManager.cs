@@ -1,5 +1,8 @@
 namespace MatchSolitaire.ViewModel;
 
+using System;
+using System.Threading.Tasks;
+
 using NorreTo.Diagnostics;
 using NorreTo.Library;
 using NorreTo.Sharing;
@@ -152,9 +155,9 @@ static class GameShareManager
             foreach (CardMove move in playerMoves)
             {
                 CardMoveType moveType = move.MoveType;
-                // Any move type other than undo, match or deal counts as a power-up and blocks
+                // Any move type other than a plain move, match or deal counts as a power-up and blocks
                 // sharing.
-                if (moveType != CardMoveType.Undo
+                if (moveType != CardMoveType.Move
                     && moveType != CardMoveType.Match
                     && moveType != CardMoveType.Deal)
                 {

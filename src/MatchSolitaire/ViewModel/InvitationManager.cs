@@ -7,6 +7,7 @@ namespace MatchSolitaire.ViewModel
     using MatchSolitaire.Client;
     using MatchSolitaire.Model;
     using NorreTo.PlatformServices;
+    using NorreTo.Library;
 
     public sealed class InvitationManager
     {

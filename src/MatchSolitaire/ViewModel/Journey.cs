@@ -944,9 +944,9 @@ namespace MatchSolitaire.ViewModel
             powerupCount = 0;
             foreach (CardMove move in moves)
             {
-                // Every move that is not a match, deal or None counts as a power-up use, and any
+                // Every move that is not a plain move, match or deal counts as a power-up use, and any
                 // one of these disqualifies a world record.
-                if(move.MoveType != CardMoveType.None && move.MoveType != CardMoveType.Match && move.MoveType != CardMoveType.Deal)
+                if(move.MoveType != CardMoveType.Move && move.MoveType != CardMoveType.Match && move.MoveType != CardMoveType.Deal)
                     powerupCount++;
             }
             // All recorded moves, including power-up moves, count toward the player's move total.

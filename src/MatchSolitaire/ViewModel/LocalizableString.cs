@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using NorreTo.Game.Controls;
@@ -105,7 +106,7 @@ namespace MatchSolitaire.ViewModel
             return string.Format(Translation.Current.CultureInfo, format, singular.GetArguments());
         }
 
-        internal static string FormatPlural(string singular, string plural, int count)
+        internal static string FormatPlural(this string singular, string plural, int count)
         {
             string format = LocalizePluralString(singular, plural, count);
             // The count is the only argument, passed as {0}. A plural format such as "{0} coins"

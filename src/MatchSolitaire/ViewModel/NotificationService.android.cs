@@ -1,5 +1,8 @@
 namespace MatchSolitaire.ViewModel;
 
+using System;
+using System.Threading.Tasks;
+
 /// <summary>
 /// Local notifications are not supported on Android; all operations do nothing.
 /// </summary>

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using Firebase;
 using Firebase.RemoteConfig;
 using NorreTo.Diagnostics;
@@ -72,7 +75,7 @@ sealed class RemoteConfigProvider
         }
         catch (Exception ex)
         {
-            Trace.Write("RemoteConfigProvider:", ex);
+            Trace.Write(0x3A71C9E4u, ex, "RemoteConfigProvider:");
             var tcs = _initializeTaskCompletionSource;
             _initializeTaskCompletionSource = null;
             tcs?.TrySetException(ex);
@@ -95,7 +98,7 @@ sealed class RemoteConfigProvider
         }
         catch (Exception ex)
         {
-            Trace.Write("RemoteConfigProvider.TryUpdateSettings:", ex);
+            Trace.Write(0x9B2D5F08u, ex, "RemoteConfigProvider.TryUpdateSettings:");
             return false;
         }
     }

@@ -290,7 +290,7 @@ namespace MatchSolitaire.ViewModel
 						_dailyLevel = 0;
 					}
 
-					if (TryGetValue(DailyStatisticsKey, out var dailyStatisticsBytes))
+					if (TryGetValue(DailyStatisticsKey, out byte[] dailyStatisticsBytes))
 					{
 						_dailyStatistics = GameSeriesStatistics.FromBytes(dailyStatisticsBytes);
 					}
@@ -309,7 +309,7 @@ namespace MatchSolitaire.ViewModel
 						_dailyBonusLevel = 0;
 					}
 
-					if (TryGetValue(DailyBonusStatisticsKey, out var dailyBonusStatisticsBytes))
+					if (TryGetValue(DailyBonusStatisticsKey, out byte[] dailyBonusStatisticsBytes))
 					{
 						_dailyBonusStatistics = GameSeriesStatistics.FromBytes(dailyBonusStatisticsBytes);
 					}
@@ -328,7 +328,7 @@ namespace MatchSolitaire.ViewModel
 						_dailyTwosLevel = 0;
 					}
 
-					if (TryGetValue(DailyTwosStatisticsKey, out var dailyTwosStatisticsBytes))
+					if (TryGetValue(DailyTwosStatisticsKey, out byte[] dailyTwosStatisticsBytes))
 					{
 						_dailyTwosStatistics = GameSeriesStatistics.FromBytes(dailyTwosStatisticsBytes);
 					}
@@ -347,7 +347,7 @@ namespace MatchSolitaire.ViewModel
 						_dailyThreesLevel = 0;
 					}
 
-					if (TryGetValue(DailyThreesStatisticsKey, out var dailyThreesStatisticsBytes))
+					if (TryGetValue(DailyThreesStatisticsKey, out byte[] dailyThreesStatisticsBytes))
 					{
 						_dailyThreesStatistics = GameSeriesStatistics.FromBytes(dailyThreesStatisticsBytes);
 					}
@@ -366,7 +366,7 @@ namespace MatchSolitaire.ViewModel
 						_weeklyLevel = 0;
 					}
 
-					if (TryGetValue(WeeklyStatisticsKey, out var weeklyStatisticsBytes))
+					if (TryGetValue(WeeklyStatisticsKey, out byte[] weeklyStatisticsBytes))
 					{
 						_weeklyStatistics = GameSeriesStatistics.FromBytes(weeklyStatisticsBytes);
 					}
@@ -465,7 +465,7 @@ namespace MatchSolitaire.ViewModel
 						
 					// With no stored entry this stays null; readers of EventSettings must allow
 					// for that.
-					if (TryGetValue(EventSettingsKey, out var eventSettingsBytes))
+					if (TryGetValue(EventSettingsKey, out byte[] eventSettingsBytes))
 					{
 						_eventSettings = EventSettings.FromBytes(eventSettingsBytes);
 					}
@@ -485,7 +485,7 @@ namespace MatchSolitaire.ViewModel
 					}
 
 					// With no stored entry the device id stays null.
-					if (TryGetValue(DeviceIdKey, out var deviceIdBytes))
+					if (TryGetValue(DeviceIdKey, out byte[] deviceIdBytes))
 					{
 						_deviceId = new DeviceIdentifier(deviceIdBytes);
 					}
@@ -506,7 +506,7 @@ namespace MatchSolitaire.ViewModel
 
 					// Unreadable player-settings bytes likewise give a fresh PlayerSettings, so
 					// the InvitationCode accessors always find an object.
-					if (TryGetValue(PlayerSettingsKey, out var playerSettingsBytes))
+					if (TryGetValue(PlayerSettingsKey, out byte[] playerSettingsBytes))
 					{
 						try
 						{
@@ -1686,7 +1686,7 @@ namespace MatchSolitaire.ViewModel
 		{
 			var name = GetLevelStatisticsSettingName(saveName);
 			LevelStatistics result;
-			if(TryGetValue(name, out var statisticsBytes))
+			if(TryGetValue(name, out byte[] statisticsBytes))
 			{
 				result = LevelStatistics.FromBytes(statisticsBytes);
 			} 
@@ -1721,7 +1721,7 @@ namespace MatchSolitaire.ViewModel
 		{
 			var name = GetJourneySettingsName(saveName);
 			JourneySettings result;
-			if (TryGetValue(name, out var bytes))
+			if (TryGetValue(name, out byte[] bytes))
 			{
 				result = JourneySettings.FromBytes(bytes);
 				// A null parse result falls back to the default, so callers always receive

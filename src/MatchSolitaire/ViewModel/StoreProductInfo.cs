@@ -1,5 +1,7 @@
 namespace MatchSolitaire.ViewModel;
 
+using System.Collections.Generic;
+
 /// <summary>
 /// Static catalog of store products, keyed by billing product id.
 /// </summary>

@@ -101,13 +101,17 @@ namespace NorreTo.Game
       return textureAsset;
     }
 
-    public TextureAsset AddTexture(string name, bool preload = true)
+    /// <summary>
+    /// With generateMipmaps, a texture whose file has no mip levels gets them built when it loads.
+    /// </summary>
+    public TextureAsset AddTexture(string name, bool preload = true, bool generateMipmaps = false)
     {
       if (name == null)
       {
         throw new ArgumentNullException("name");
       }
       var asset = new TextureAsset(this, name);
+      asset.GenerateMipmaps = generateMipmaps;
       AddAsset(asset, preload);
       return asset;
     }
@@ -145,7 +149,11 @@ namespace NorreTo.Game
       return asset;
     }
 
-    public BitmapFontAsset AddBitmapFont(string name, BitmapFontEffectInstance effectInstance, bool preload = true)
+    /// <summary>
+    /// The font's page textures are read by its reader; with generateMipmaps, pages whose files
+    /// have no mip levels get them built when the font loads.
+    /// </summary>
+    public BitmapFontAsset AddBitmapFont(string name, BitmapFontEffectInstance effectInstance, bool preload = true, bool generateMipmaps = false)
     {
       if (name == null)
       {
@@ -156,40 +164,54 @@ namespace NorreTo.Game
         throw new ArgumentNullException("effectInstance");
       }
       var asset = new BitmapFontAsset(this, name, effectInstance);
+      asset.GenerateMipmaps = generateMipmaps;
       AddAsset(asset, preload);
       return asset;
     }
 
-    public BitmapFontEffectAsset AddBitmapFontEffect(string name, bool preload = true)
+    /// <summary>
+    /// With dilateFontPercent, the instances' thickness is a percentage of the pixel range (a
+    /// thickness of 10 with range 5 widens the glyphs by half a pixel of distance).
+    /// </summary>
+    public BitmapFontEffectAsset AddBitmapFontEffect(string name, bool preload = true, bool dilateFontPercent = false)
     {
       if (name == null)
       {
         throw new ArgumentNullException("name");
       }
       var asset = new BitmapFontEffectAsset(this, name);
+      asset.DilateFontPercent = dilateFontPercent;
       AddAsset(asset, preload);
       return asset;
     }
 
-    public SoundEffectAsset AddSoundEffect(string name, bool isDynamic = false, bool preload = true)
+    /// <summary>
+    /// A background sound streams through the looping player over its whole length; a real-time
+    /// sound is loaded with the other content at start, so it plays without delay, and any other
+    /// loads on demand.
+    /// </summary>
+    public SoundEffectAsset AddSoundEffect(string name, bool isBackground = false, bool isRealTime = true)
     {
       if (name == null)
       {
         throw new ArgumentNullException("name");
       }
-      var asset = new SoundEffectAsset(this, name, isDynamic);
-      AddAsset(asset, preload);
+      var asset = new SoundEffectAsset(this, name, isBackground);
+      AddAsset(asset, isRealTime);
       return asset;
     }
 
-    public SoundEffectAsset AddSoundEffect(string name, AudioMarker loopStart, AudioMarker loopEnd, bool preload = true)
+    /// <summary>
+    /// The sound plays once up to the intro marker, then the part up to the loop marker repeats.
+    /// </summary>
+    public SoundEffectAsset AddSoundEffect(string name, AudioMarker intro, AudioMarker loop, bool isRealTime = true)
     {
       if (name == null)
       {
         throw new ArgumentNullException("name");
       }
-      var asset = new SoundEffectAsset(this, name, loopStart, loopEnd);
-      AddAsset(asset, preload);
+      var asset = new SoundEffectAsset(this, name, intro, loop);
+      AddAsset(asset, isRealTime);
       return asset;
     }
 

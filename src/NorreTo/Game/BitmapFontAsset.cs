@@ -73,10 +73,19 @@ namespace NorreTo.Game
 			get { return _other == null ? base.IsLoaded : _other.IsLoaded; }
 		}
 
+		/// <summary>
+		/// Set by AssetManager.AddBitmapFont: pages without mip levels get them built on load.
+		/// </summary>
+		internal bool GenerateMipmaps;
+
 		internal override void Load(CustomContentManager contentManager)
 		{
 			if (_other == null && _font == null)
+			{
 				_font = contentManager.Load<BitmapFont>(this);
+				if (GenerateMipmaps)
+					_font.GenerateMipmaps();
+			}
 		}
 
 		/// <summary>

@@ -13,6 +13,12 @@ namespace NorreTo.Game
 		internal EffectParameter _textureSizeParameter;
 		internal EffectParameter _thicknessParameter;
 
+		/// <summary>
+		/// Set by AssetManager.AddBitmapFontEffect: an instance's thickness is then a percentage of
+		/// its pixel range.
+		/// </summary>
+		internal bool DilateFontPercent;
+
 		internal BitmapFontEffectAsset(AssetManager assetManager, string name)
 			: base(assetManager, name, false)
 		{

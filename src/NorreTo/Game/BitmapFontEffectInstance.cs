@@ -33,7 +33,7 @@ namespace NorreTo.Game
 			// again.
 			_effect._pxRangeParameter?.SetValue(PixelRange);
 			_effect._textureSizeParameter?.SetValue(TextureSize);
-			_effect._thicknessParameter?.SetValue(Thickness);
+			_effect._thicknessParameter?.SetValue(_effect.DilateFontPercent ? Thickness * PixelRange / 100f : Thickness);
 		}
 	}
 }

@@ -24,6 +24,15 @@ namespace NorreTo.Game
         /// </summary>
         internal Boolean Add(Scene scene)
         {
+            return AddBelow(scene, null);
+        }
+
+        /// <summary>
+        /// Adds the scene just below another one, so it is drawn under it (a scene returned to
+        /// while the other plays out); at the top when that one is not shown.
+        /// </summary>
+        internal Boolean AddBelow(Scene scene, Scene above)
+        {
             if (_activeScenes.Contains(scene))
             {
                 return false;
@@ -44,7 +53,15 @@ namespace NorreTo.Game
             scene.UpdateLayout();
 
             var updated = new List<Scene>(_activeScenes);
-            updated.Add(scene);
+            int index = above != null ? updated.IndexOf(above) : -1;
+            if (index >= 0)
+            {
+                updated.Insert(index, scene);
+            }
+            else
+            {
+                updated.Add(scene);
+            }
             _activeScenes = updated;
             return true;
         }

@@ -24,6 +24,11 @@ namespace NorreTo.Game
 		internal readonly Point SourceCornerOffset;
 		internal readonly Rectangle SourceUntrimmedRectangle;
 		internal readonly bool      IsSourceRectangleTrimmed;
+
+		/// <summary>
+		/// Set by AssetManager.AddTexture: a loaded texture without mip levels gets them built.
+		/// </summary>
+		internal bool GenerateMipmaps;
 		
 		internal TextureAsset(AssetManager assetManager, string name)
 			: base(assetManager, name)
@@ -183,7 +188,21 @@ namespace NorreTo.Game
 			// Only content-manager textures with a name are loaded here; external and sprite
 			// textures arrive another way.
 			if (_owner == TextureOwner.ContentManager && _texture == null && Name != null)
+			{
 				_texture = contentManager.Load<Texture2D>(this);
+				if (GenerateMipmaps)
+				{
+					// The copy with mip levels replaces the loaded one, which leaves the cache so
+					// that nothing is handed the disposed texture.
+					var withMipmaps = TextureMipmaps.Generate(_texture);
+					if (withMipmaps != null)
+					{
+						_texture.Dispose();
+						contentManager.Unload(Name);
+						_texture = withMipmaps;
+					}
+				}
+			}
 		}
 
 		public override void Unload()

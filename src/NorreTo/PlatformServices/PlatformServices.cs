@@ -165,7 +165,7 @@ namespace NorreTo.PlatformServices
         {
             string text = null;
 
-            var clipboard = (ClipboardManager)Game.Activity.GetSystemService(Context.ClipboardService);
+            var clipboard = (ClipboardManager)Microsoft.Xna.Framework.Game.Activity.GetSystemService(Context.ClipboardService);
             // Null is returned when there is no clip, the clip has no items, or the first item
             // carries no text.
             if (clipboard.HasPrimaryClip)
@@ -183,7 +183,7 @@ namespace NorreTo.PlatformServices
 
         private static void CopyText(string text)
         {
-            var clipboard = (ClipboardManager)Game.Activity.GetSystemService(Context.ClipboardService);
+            var clipboard = (ClipboardManager)Microsoft.Xna.Framework.Game.Activity.GetSystemService(Context.ClipboardService);
             // "text" is the clip's label, not its content.
             var clip = ClipData.NewPlainText("text", text);
             clipboard.PrimaryClip = clip;

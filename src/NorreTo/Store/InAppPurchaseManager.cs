@@ -41,7 +41,7 @@ namespace NorreTo.Store
 		{
 		}
 
-		private Android.App.Activity Context => Game.Activity;
+		private Android.App.Activity Context => Microsoft.Xna.Framework.Game.Activity;
 
 		public void Initialize(IEnumerable<string> consumableProductIds, IEnumerable<string> durableProductIds, Action<InAppPurchase> purchaseCallback)
 		{
@@ -75,7 +75,7 @@ namespace NorreTo.Store
 
 				// Initialization and every Resume trigger a restore, so purchases completed while
 				// the app was away are delivered. Failures are logged, not thrown.
-				_ = SafeAsync.Invoke(TryRestorePurchasesAsync());
+				SafeAsync.Invoke(TryRestorePurchasesAsync());
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace NorreTo.Store
 
 		public void Resume()
 		{
-			_ = SafeAsync.Invoke(TryRestorePurchasesAsync());
+			SafeAsync.Invoke(TryRestorePurchasesAsync());
 		}
 
 		/// <summary>
@@ -281,7 +281,7 @@ namespace NorreTo.Store
 			if (result.ResponseCode == BillingResponseCode.Ok)
 			{
 #pragma warning disable CS4014
-				_ = SafeAsync.Invoke(ProcessPurchasesAsync(purchases!));
+				SafeAsync.Invoke(ProcessPurchasesAsync(purchases!));
 #pragma warning restore CS4014
 				// For a successful launch the result is only InProgress. The game receives the
 				// actual purchase later through the callback, after consume or acknowledge

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NorreTo.Game.Animation;
-using NorreTo.Game.Rendering;
 using Microsoft.Xna.Framework;
 
 namespace NorreTo.Game.Controls

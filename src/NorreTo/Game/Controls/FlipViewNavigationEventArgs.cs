@@ -1,5 +1,4 @@
 using System;
-using NorreTo.Game.Input;
 
 namespace NorreTo.Game.Controls
 {

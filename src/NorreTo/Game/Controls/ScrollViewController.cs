@@ -1,4 +1,3 @@
-using NorreTo.Game.Animations;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;

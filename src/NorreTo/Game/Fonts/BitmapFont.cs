@@ -14,6 +14,7 @@ namespace NorreTo.Game.Fonts
     {
         List<Texture2D> _textures;
         Dictionary<int, BitmapFontRegion> _regions;
+        List<Texture2D> _originalTextures;
 
         public BitmapFont(List<Texture2D> textures, Dictionary<int, BitmapFontRegion> regions, int lineHeight)
         {
@@ -79,13 +80,67 @@ namespace NorreTo.Game.Fonts
         }
 
         /// <summary>
+        /// Replaces each page without mip levels by a copy with them (the font owns the copies);
+        /// a second call changes nothing.
+        /// </summary>
+        internal void GenerateMipmaps()
+        {
+            if (_originalTextures != null)
+                return;
+
+            var originals = new List<Texture2D>(_textures);
+            var replacements = new Dictionary<Texture2D, Texture2D>();
+            for (int i = 0; i < _textures.Count; i++)
+            {
+                var withMipmaps = TextureMipmaps.Generate(_textures[i]);
+                if (withMipmaps != null)
+                {
+                    replacements[_textures[i]] = withMipmaps;
+                    _textures[i] = withMipmaps;
+                }
+            }
+
+            if (replacements.Count == 0)
+                return;
+
+            _originalTextures = originals;
+            ReplaceRegionTextures(replacements);
+        }
+
+        void ReplaceRegionTextures(Dictionary<Texture2D, Texture2D> replacements)
+        {
+            foreach (var codePoint in new List<int>(_regions.Keys))
+            {
+                var region = _regions[codePoint];
+                Texture2D texture;
+                if (region.Texture != null && replacements.TryGetValue(region.Texture, out texture))
+                    _regions[codePoint] = new BitmapFontRegion(texture, region.SourceRectangle, region.Character, region.XOffset, region.YOffset, region.XAdvance);
+            }
+        }
+
+        /// <summary>
         /// The page textures belong to the content manager that loaded them and are released with
-        /// it; the font only drops its references.
+        /// it; only the copies made by GenerateMipmaps are disposed here, and the font goes back to
+        /// the loaded pages, as the content manager may hand it out again.
         /// </summary>
         public void Dispose()
         {
-            _regions.Clear();
+            if (_originalTextures == null)
+                return;
+
+            var replacements = new Dictionary<Texture2D, Texture2D>();
+            for (int i = 0; i < _textures.Count; i++)
+            {
+                if (_textures[i] != _originalTextures[i])
+                {
+                    replacements[_textures[i]] = _originalTextures[i];
+                    _textures[i].Dispose();
+                }
+            }
+            ReplaceRegionTextures(replacements);
             _textures.Clear();
+            _textures.AddRange(_originalTextures);
+            _originalTextures = null;
         }
     }
 }

@@ -1,0 +1,113 @@
+using System;
+using Microsoft.Xna.Framework;
+using NorreTo.Game;
+
+namespace MatchSolitaire.View
+{
+    /// <summary>
+    /// Turns the pointer events of one control into a tap gesture: a press that hits the delegate
+    /// captures the pointer and begins the gesture, and a release that still hits it ends the
+    /// gesture and reports a tap. Moving off the target ends the gesture without a tap.
+    /// </summary>
+    public sealed class TapGestureRecognizer
+    {
+        /// <summary>
+        /// Taps closer together than this count up in TappedEventArgs.TapCount.
+        /// </summary>
+        private static readonly TimeSpan TapSequenceTime = TimeSpan.FromMilliseconds(400);
+
+        private readonly ITapGestureDelegate _delegate;
+
+        private int _pointerId = -1;
+        private bool _isInGesture;
+        private int _tapCount;
+        private DateTime _lastTapTime = DateTime.MinValue;
+
+        public TapGestureRecognizer(ITapGestureDelegate gestureDelegate)
+        {
+            _delegate = gestureDelegate ?? throw new ArgumentNullException(nameof(gestureDelegate));
+        }
+
+        /// <summary>
+        /// The shortest time between two taps; a tap sooner than this after the previous one is
+        /// ignored, so a quick double press does not run an action twice. Zero by default.
+        /// </summary>
+        public TimeSpan MinimumTapTime { get; init; }
+
+        public bool IsTracking => _pointerId >= 0;
+
+        public bool HandlePointerEvent(PointerEventArgs e)
+        {
+            switch (e.State)
+            {
+                case PointerEventState.Began:
+                    if (IsTracking || !_delegate.HitTest(e))
+                        return false;
+
+                    _pointerId = e.PointerId;
+                    _delegate.CapturePointer(_pointerId);
+                    _isInGesture = true;
+                    _delegate.OnBeginGesture();
+                    return true;
+
+                case PointerEventState.Moved:
+                    if (!IsTracking || e.PointerId != _pointerId)
+                        return false;
+
+                    if (_isInGesture && !_delegate.HitTest(e))
+                    {
+                        // Dragged off the target: the press no longer becomes a tap.
+                        _isInGesture = false;
+                        _delegate.OnEndGesture();
+                    }
+                    return true;
+
+                case PointerEventState.Ended:
+                    if (!IsTracking || e.PointerId != _pointerId)
+                        return false;
+
+                    _delegate.ReleasePointer(_pointerId);
+                    _pointerId = -1;
+
+                    if (_isInGesture)
+                    {
+                        _isInGesture = false;
+                        _delegate.OnEndGesture();
+
+                        if (_delegate.HitTest(e))
+                        {
+                            OnTapped(e);
+                        }
+                    }
+                    return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Ends a tap sequence once no tap followed in time, so the next tap counts from one.
+        /// </summary>
+        public void Update(GameTime gameTime)
+        {
+            if (_tapCount > 0 && DateTime.UtcNow - _lastTapTime > TapSequenceTime)
+            {
+                _tapCount = 0;
+            }
+        }
+
+        private void OnTapped(PointerEventArgs e)
+        {
+            var now = DateTime.UtcNow;
+            var sinceLastTap = now - _lastTapTime;
+
+            if (MinimumTapTime > TimeSpan.Zero && sinceLastTap < MinimumTapTime)
+                return;
+
+            _tapCount = sinceLastTap <= TapSequenceTime ? _tapCount + 1 : 1;
+            _lastTapTime = now;
+
+            _delegate.OnTapped(new TappedEventArgs(_tapCount, e));
+        }
+    }
+}
