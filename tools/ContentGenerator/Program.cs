@@ -432,7 +432,7 @@ namespace ContentGenerator
         static int WriteSounds(string content, string themeManager)
         {
             var sounds = new SortedDictionary<string, int>(StringComparer.Ordinal);
-            foreach (Match sound in Regex.Matches(themeManager, @"AddSoundEffect\(""([^""]+)""([^;]*)"))
+            foreach (Match sound in Regex.Matches(themeManager, @"AddSoundEffect\(""([^""]+)""((?:[^()]|\([^()]*\))*)\)"))
             {
                 int samples = SampleRate;
                 var marker = Regex.Match(sound.Groups[2].Value, @"loop: new AudioMarker \{ Sample = (\d+), SampleRate = (\d+) \}");

@@ -54,7 +54,6 @@ namespace MatchSolitaire.View
 			Enabled = false;
 			ClearHints(ClearHintCondition.Any);
 			ClearSelection(true);
-			_hintHighlightingEnabled = false;
 
 			// Input, hints and the end of the game wait until the last match and collectible
 			// animations have played.

@@ -83,8 +83,6 @@ namespace MatchSolitaire.View
             {
                 Text = _caption,
             };
-
-            ApplyThemeMode();
         }
 
         /// <summary>

@@ -431,18 +431,19 @@ namespace NorreTo.Game
 
             CheckWindowSize();
 
+            // Loads content (LoadContent) once the graphics device exists. The game's own start-up
+            // (OnInitialize) reads what LoadContent registers, such as the collectible themes.
+            base.Initialize();
+
             OnInitialize();
             _isInitialized = true;
-
-            // Loads content (LoadContent) once the graphics device exists.
-            base.Initialize();
 
             _isStarted = true;
             OnStart();
         }
 
         /// <summary>
-        /// Called once before content loads.
+        /// Called once after content has loaded, before the first scene.
         /// </summary>
         protected virtual void OnInitialize()
         {
