@@ -18,8 +18,8 @@ namespace MatchSolitaire.View
         /// </summary>
         public const int Classic = 0;
 
-        public const int CellWidth = 240;
-        public const int CellHeight = 300;
+        private const int CellWidth = 240;
+        private const int CellHeight = 300;
 
         private CardDeckTheme()
         {

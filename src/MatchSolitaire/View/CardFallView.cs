@@ -6,8 +6,8 @@ using NorreTo.Game;
 namespace MatchSolitaire.View
 {
     /// <summary>
-    /// The win cascade: the cards left on the table are thrown off one after another, fall, bounce
-    /// on the bottom of the area and leave a fading trail, until they are out at a side. The play
+    /// The win cascade: the cards are thrown off one after another, fall, bounce on the bottom of
+    /// the area and leave a fading trail, until they are out at a side. The play
     /// view updates and draws it by hand; the cards stay in the play view's card batch.
     /// </summary>
     public class CardFallView
@@ -44,9 +44,10 @@ namespace MatchSolitaire.View
             StopAnimation();
 
             _bounds = bounds;
+            // Cards already collected fall too, from where they were put away.
             foreach (var cardView in cardViews)
             {
-                if (cardView != null && cardView.IsVisible)
+                if (cardView != null)
                 {
                     _waiting.Enqueue(cardView);
                 }
@@ -152,6 +153,9 @@ namespace MatchSolitaire.View
             view.Position += view.Translation;
             view.Translation = Vector2.Zero;
             view.IsFalling = true;
+            view.IsVisible = true;
+            view.Opacity = 1f;
+            view.Scale = Vector2.One;
             view.IsSortOrderLocked = true;
             view.SortOrder = 500;
 

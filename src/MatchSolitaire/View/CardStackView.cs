@@ -17,7 +17,7 @@ namespace MatchSolitaire.View
         /// <summary>
         /// How long a card takes to slide to a new place, unless a playback or deal changes it.
         /// </summary>
-        public static readonly TimeSpan DefaultCardAnimationDuration = TimeSpan.FromMilliseconds(250);
+        private static readonly TimeSpan DefaultCardAnimationDuration = TimeSpan.FromMilliseconds(250);
 
         private static TimeSpan _cardAnimationDuration = DefaultCardAnimationDuration;
 
@@ -88,8 +88,6 @@ namespace MatchSolitaire.View
             set => _isDropTarget = value;
         }
 
-        public static TimeSpan CardAnimationDuration => _cardAnimationDuration;
-
         public static void SetCardAnimationDuration(TimeSpan duration)
         {
             _cardAnimationDuration = duration;
@@ -103,7 +101,7 @@ namespace MatchSolitaire.View
         /// <summary>
         /// The place of the card at a stack position (0 = bottom) relative to Position.
         /// </summary>
-        public Vector2 GetCardOffset(int index)
+        private Vector2 GetCardOffset(int index)
         {
             var cardSize = GetCardSize();
 

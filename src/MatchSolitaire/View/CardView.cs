@@ -112,8 +112,6 @@ namespace MatchSolitaire.View
         /// </summary>
         public bool IsLockedInPlace => Card.IsBlocker;
 
-        public bool IsFlying => _isFlying;
-
         public Vector2 RenderPosition => Position + Translation + _vibrateOffset;
 
         public Vector2 Center => Position + Translation + new Vector2(Size.Width / 2f, Size.Height / 2f);

@@ -15,7 +15,7 @@ namespace MatchSolitaire.View
         /// <summary>
         /// The width the second half adds to the right of the button.
         /// </summary>
-        public const int SecondaryWidth = 47;
+        private const int SecondaryWidth = 47;
 
         /// <summary>
         /// A press held this long is a long press, and no longer a tap.

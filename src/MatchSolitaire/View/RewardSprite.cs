@@ -18,7 +18,9 @@ namespace MatchSolitaire.View
 
         public RewardSprite(Reward reward)
         {
-            Reward = reward ?? throw new ArgumentNullException(nameof(reward));
+            if (reward == null)
+                throw new ArgumentNullException(nameof(reward));
+
             Texture = GetTexture(reward);
 
             if (Texture != null)
@@ -26,8 +28,6 @@ namespace MatchSolitaire.View
                 Size = Texture.Size;
             }
         }
-
-        public Reward Reward { get; }
 
         private static ThemeManager Theme => ThemeManager.Instance;
 

@@ -34,7 +34,7 @@ namespace MatchSolitaire.View
         /// </summary>
         public TimeSpan MinimumTapTime { get; init; }
 
-        public bool IsTracking => _pointerId >= 0;
+        private bool IsTracking => _pointerId >= 0;
 
         public bool HandlePointerEvent(PointerEventArgs e)
         {

@@ -214,15 +214,12 @@ namespace MatchSolitaire.ViewModel
         }
 
         /// <summary>
-        /// Gets the reward for winning today: coins times the multiplier of the streak that
-        /// counts today, whether or not the last game has been recorded yet.
+        /// Gets the reward for winning today's games, before the streak multiplier.
         /// </summary>
         public override RewardInfo GetRewardInfo()
         {
-            int multiplier = IsComplete ? GetStreakMultiplier() : GetNextStreakMultiplier();
-            var reward = Reward.CreateCoinReward(RewardCoins * multiplier);
-            string detail = multiplier > 1 ? LocalizableString.Formattable($"{multiplier}X STREAK BONUS!") : null;
-            return new RewardInfo(LocalizableString.Localize("DAILY CHALLENGE"), detail, reward);
+            // The reward view multiplies the coins by the streak multiplier when it pays them out.
+            return new RewardInfo(LocalizableString.Localize("DAILY CHALLENGE"), null, Reward.CreateCoinReward(RewardCoins));
         }
 
         public override string GetLevelDescription(GameSeriesLevelInfo levelInfo)
