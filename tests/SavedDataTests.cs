@@ -16,15 +16,24 @@ namespace MatchSolitaire.Tests
     /// What is kept across a restart: the PortableBinary format, the settings store, the journey
     /// tables and saved games.
     /// </summary>
-    public class SavedDataTests
+    public class SavedDataTests : IDisposable
     {
-        static SavedDataTests()
+        private static readonly FieldInfo SettingsLoadedField = typeof(LocalSettingsService).GetField("_initialized", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly string _runFolder = FileStorage.DirectoryPath;
+
+        public SavedDataTests()
         {
-            // The app's data folder, kept out of the user's own.
-            var folder = Path.Combine(Path.GetTempPath(), "MatchSolitaireTests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            FileStorage.DirectoryPath = folder;
+            // A data folder of its own, so a restart here reads only what these tests wrote.
+            FileStorage.DirectoryPath = Path.Combine(Path.GetTempPath(), "MatchSolitaireTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(FileStorage.DirectoryPath);
             ServiceRegistry.Default.LocalSettings ??= new LocalSettingsService();
+        }
+
+        public void Dispose()
+        {
+            // Back to the run's folder, whose settings file is read again when next used.
+            FileStorage.DirectoryPath = _runFolder;
+            SettingsLoadedField.SetValue(null, false);
         }
 
         /// <summary>
@@ -32,7 +41,7 @@ namespace MatchSolitaire.Tests
         /// </summary>
         private static Settings Restart()
         {
-            typeof(LocalSettingsService).GetField("_initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            SettingsLoadedField.SetValue(null, false);
             ServiceRegistry.Default.LocalSettings = new LocalSettingsService();
             return (Settings)Activator.CreateInstance(typeof(Settings), nonPublic: true);
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using HintGeneratorJni;
 using Microsoft.Xna.Framework;
 using MatchSolitaire.Model;
 using MatchSolitaire.ViewModel;

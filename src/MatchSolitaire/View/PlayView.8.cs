@@ -1,5 +1,4 @@
 using Android.OS;
-using DorviNor.Attribution;
 using NorreTo;
 using NorreTo.Diagnostics;
 using NorreTo.Game;

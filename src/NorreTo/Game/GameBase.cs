@@ -52,18 +52,12 @@ namespace NorreTo.Game
 
             _graphics = new GraphicsDeviceManager(this);
             _graphics.SupportedOrientations = DisplayOrientation.Portrait | DisplayOrientation.LandscapeLeft | DisplayOrientation.LandscapeRight;
-            if (IsFullScreen)
-            {
-                _graphics.HardwareModeSwitch = false;
-                _graphics.IsFullScreen = true;
-            }
-            else
-            {
-                _graphics.PreferredBackBufferWidth = DefaultWindowSize.Width;
-                _graphics.PreferredBackBufferHeight = DefaultWindowSize.Height;
-                Window.AllowUserResizing = true;
-                Window.ClientSizeChanged += Window_ClientSizeChanged;
-            }
+            // On a phone the game covers the screen (IsFullScreen hides the system bars there); on
+            // the desktop a phone-sized window stands for that screen.
+            _graphics.PreferredBackBufferWidth = DefaultWindowSize.Width;
+            _graphics.PreferredBackBufferHeight = DefaultWindowSize.Height;
+            Window.AllowUserResizing = true;
+            Window.ClientSizeChanged += Window_ClientSizeChanged;
             IsMouseVisible = true;
 
             _scenes = new SceneCollection();
@@ -131,7 +125,8 @@ namespace NorreTo.Game
         #region Screen
 
         /// <summary>
-        /// Whether the game takes the whole screen.
+        /// Whether the game takes the whole screen, system bars included (a phone's; the desktop
+        /// window is always phone-sized).
         /// </summary>
         protected virtual bool IsFullScreen
         {

@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using NorreTo.Game;
+using NorreTo.PlatformServices;
+using MatchSolitaire.View;
+using MatchSolitaire.ViewModel;
+using Xunit;
+
+// The tests share the game, its singletons and the app's data folder: they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MatchSolitaire.Tests
+{
+    /// <summary>
+    /// The one game of the test run (MonoGame allows one UI thread per process, and the engine one
+    /// asset manager): the real game (GameMain) on its own thread, which owns the window and the
+    /// graphics device, started the way the host starts it, with the game server switched off,
+    /// dialogs answered at once (the developer switch) and the journey at level 40, past the
+    /// tutorials. Every test that needs the game or the state it sets up shares it.
+    /// </summary>
+    internal sealed class GameTestHost
+    {
+        public const int JourneyLevel = 40;
+
+        private static readonly Lazy<GameTestHost> _instance = new Lazy<GameTestHost>(() => new GameTestHost(), LazyThreadSafetyMode.ExecutionAndPublication);
+        private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+
+        public static GameTestHost Instance => _instance.Value;
+
+        public GameMain Game { get; private set; }
+
+        public int ThreadId { get; private set; }
+
+        /// <summary>
+        /// The app's files for the whole run, in a fresh folder kept out of the user's own.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void ChooseDataFolder()
+        {
+            FileStorage.DirectoryPath = Path.Combine(Path.GetTempPath(), "MatchSolitaireTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(FileStorage.DirectoryPath);
+        }
+
+        private GameTestHost()
+        {
+            Exception error = null;
+            using var ready = new ManualResetEventSlim();
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    ThreadId = Environment.CurrentManagedThreadId;
+                    Game = new GameMain();
+
+                    Settings.Instance.Initialize();
+                    Settings.Instance.IsGameClientDisabled = true;
+                    Settings.Instance.IsDialogDisabled = true;
+                    var journey = Journey.Main;
+                    journey.UpdateSettings(Settings.Instance.GetJourneySettings(journey.SaveName).SetFurthestLevel(JourneyLevel).SetCurrentLevel(JourneyLevel));
+
+                    RunFrames(Game, 11);
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                ready.Set();
+                foreach (Action action in _queue.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            ready.Wait();
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on the game thread and waits for it.
+        /// </summary>
+        public void Invoke(Action<GameMain> action)
+        {
+            Exception error = null;
+            using var done = new ManualResetEventSlim();
+            _queue.Add(() =>
+            {
+                try
+                {
+                    action(Game);
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                done.Set();
+            });
+            done.Wait();
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+
+        public static void RunFrames(GameMain game, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                game.RunOneFrame();
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds, for at most about ten seconds of frames.
+        /// </summary>
+        public static void RunUntil(GameMain game, Func<bool> condition, string what)
+        {
+            for (int i = 0; i < 600; i++)
+            {
+                if (condition())
+                    return;
+                game.RunOneFrame();
+            }
+            Assert.Fail("Timed out waiting until " + what);
+        }
+
+        /// <summary>
+        /// A press and release of the left button at a point of the control.
+        /// </summary>
+        public static void Tap(GameMain game, Control control, Vector2 point)
+        {
+            var window = control.ToViewportPosition(point);
+            int x = (int)Math.Round(window.X);
+            int y = (int)Math.Round(window.Y);
+            game.ProcessMouse(new MouseState(x, y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+            game.ProcessMouse(new MouseState(x, y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+            RunFrames(game, 2);
+        }
+
+        public static IEnumerable<Control> Descendants(Scene scene)
+        {
+            foreach (var control in scene.ChildControlContainer.Controls)
+            {
+                foreach (var descendant in Descendants(control))
+                    yield return descendant;
+            }
+        }
+
+        private static IEnumerable<Control> Descendants(Control control)
+        {
+            yield return control;
+            foreach (var child in control.Children)
+            {
+                foreach (var descendant in Descendants(child))
+                    yield return descendant;
+            }
+        }
+    }
+}
