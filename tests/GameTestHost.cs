@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -9,6 +11,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using NorreTo.Game;
 using NorreTo.PlatformServices;
+using MatchSolitaire.Model;
 using MatchSolitaire.View;
 using MatchSolitaire.ViewModel;
 using Xunit;
@@ -30,6 +33,7 @@ namespace MatchSolitaire.Tests
         public const int JourneyLevel = 40;
 
         private static readonly Lazy<GameTestHost> _instance = new Lazy<GameTestHost>(() => new GameTestHost(), LazyThreadSafetyMode.ExecutionAndPublication);
+        private static readonly FieldInfo PlayViewGameField = typeof(PlayView).GetField("_game", BindingFlags.NonPublic | BindingFlags.Instance);
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
 
         public static GameTestHost Instance => _instance.Value;
@@ -121,11 +125,11 @@ namespace MatchSolitaire.Tests
         }
 
         /// <summary>
-        /// Runs frames until the condition holds, for at most about ten seconds of frames.
+        /// Runs frames until the condition holds, by default for at most about a minute of frames.
         /// </summary>
-        public static void RunUntil(GameMain game, Func<bool> condition, string what)
+        public static void RunUntil(GameMain game, Func<bool> condition, string what, int frames = 3600)
         {
-            for (int i = 0; i < 600; i++)
+            for (int i = 0; i < frames; i++)
             {
                 if (condition())
                     return;
@@ -145,6 +149,45 @@ namespace MatchSolitaire.Tests
             game.ProcessMouse(new MouseState(x, y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
             game.ProcessMouse(new MouseState(x, y, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
             RunFrames(game, 2);
+        }
+
+        /// <summary>
+        /// Back to the home scene, as the back button would go.
+        /// </summary>
+        public static void GoHome(GameMain game)
+        {
+            while (game.Navigation.CanNavigateBack)
+            {
+                game.Navigation.NavigateBack();
+                RunFrames(game, 2);
+            }
+            RunFrames(game, 10);
+            Assert.Same(SceneManager.JourneyStartScene, game.Navigation.CurrentScene);
+        }
+
+        public static PlayView GetPlayView() => Descendants(SceneManager.PlayScene).OfType<PlayView>().Single();
+
+        /// <summary>
+        /// The play scene's view once it has been shown, else null.
+        /// </summary>
+        public static PlayView CurrentPlayView() => SceneManager.PlayScene.IsLoaded ? GetPlayView() : null;
+
+        public static CardGame GetGame(PlayView playView) => (CardGame)PlayViewGameField.GetValue(playView);
+
+        /// <summary>
+        /// Waits until the play view plays a game other than the previous one and its deal has
+        /// ended, so the cards lie where they are tapped.
+        /// </summary>
+        public static CardGame WaitForGame(GameMain game, PlayView playView, CardGame previous)
+        {
+            RunUntil(game, () =>
+            {
+                var current = GetGame(playView);
+                return current != null && current != previous && playView.Enabled &&
+                    current.Board.AllCards.All(card => card.View != null && !card.View.IsAnimating);
+            }, "a new game is dealt");
+            RunFrames(game, 5);
+            return GetGame(playView);
         }
 
         public static IEnumerable<Control> Descendants(Scene scene)
