@@ -76,8 +76,9 @@ namespace MatchSolitaire.Tests
             {
                 var journey = Journey.Main;
                 var settings = Settings.Instance.GetJourneySettings(journey.SaveName);
-                // The host's level, whatever other tests have played since.
-                int levelIndex = GameTestHost.JourneyLevel;
+                // Two past the host's level, whatever other tests have played since: on level 42 a
+                // column grows past 20 cards, and a drop on its top card must still reach it.
+                int levelIndex = GameTestHost.JourneyLevel + 2;
                 journey.UpdateSettings(settings.SetFurthestLevel(levelIndex).SetCurrentLevel(levelIndex));
                 // The remove-ads offer after the first game-over would wait for an answer.
                 HintFlags.HasShownAdOptions.Value = true;

@@ -8,7 +8,8 @@ namespace MatchSolitaire.View
 {
     /// <summary>
     /// The visual for one stack of the board. Every frame it places the views of its cards: a
-    /// playing column fans them downward inside its size, a free cell holds one card, the stock
+    /// playing column fans them upward from its bottom edge, where its top card lies, so the top
+    /// cards of all columns form one row above the free cells; a free cell holds one card, the stock
     /// spreads its cards a little sideways. The cards themselves are drawn by the play view's card
     /// batch; this sprite draws only the empty place and the drop-target mark.
     /// </summary>
@@ -58,27 +59,15 @@ namespace MatchSolitaire.View
         }
 
         /// <summary>
-        /// The area the cards cover: from Position down to the bottom of the top card, at least
-        /// one card high. The stock and the free cells cover their whole size.
+        /// The stack's whole place, at least one card high. A playing column's top card lies at its
+        /// bottom, so Bottom minus the card height is where the top card is drawn.
         /// </summary>
         public Rectangle Bounds
         {
             get
             {
                 var cardHeight = GetCardSize().Height;
-
-                if (Stack.StackType != CardStackType.Playing)
-                {
-                    return new Rectangle((int)Position.X, (int)Position.Y, Size.Width, Math.Max(Size.Height, cardHeight));
-                }
-
-                var height = cardHeight;
-                if (Stack.Count > 0)
-                {
-                    height = (int)GetCardOffset(Stack.Count - 1).Y + cardHeight;
-                }
-
-                return new Rectangle((int)Position.X, (int)Position.Y, Size.Width, height);
+                return new Rectangle((int)Position.X, (int)Position.Y, Size.Width, Math.Max(Size.Height, cardHeight));
             }
         }
 
@@ -127,7 +116,8 @@ namespace MatchSolitaire.View
                         {
                             y += (Stack.GetAt(i).IsFaceDown ? faceDownStep : faceUpStep) * factor;
                         }
-                        return new Vector2(0, y);
+                        // The fan ends at the bottom of the column.
+                        return new Vector2(0, y + available - total * factor);
                     }
 
                 case CardStackType.Stock:
@@ -211,7 +201,7 @@ namespace MatchSolitaire.View
 
             // The empty place of a column or cell, and the mark of a drop target.
             var cardSize = GetCardSize();
-            var slot = new Rectangle((int)Position.X, (int)Position.Y, cardSize.Width, cardSize.Height);
+            var slot = new Rectangle((int)Position.X, Bounds.Bottom - cardSize.Height, cardSize.Width, cardSize.Height);
             var box = Theme.RoundedBoxTexture;
 
             if (box != null)
@@ -223,7 +213,9 @@ namespace MatchSolitaire.View
 
                 if (_isDropTarget)
                 {
-                    var bounds = Bounds;
+                    // The mark covers the fanned cards only: from the stack's first card down.
+                    int top = (int)(Position.Y + GetCardOffset(0).Y);
+                    var bounds = new Rectangle((int)Position.X, top, Size.Width, Bounds.Bottom - top);
                     bounds.Inflate(4, 4);
                     context.DrawTexture(box, bounds, Theme.AccentColor2 * (0.5f * Opacity));
                 }

@@ -38,7 +38,8 @@ namespace NorreTo.Game
                 return false;
             }
 
-            if (!scene.IsLoaded)
+            bool isLoading = !scene.IsLoaded;
+            if (isLoading)
             {
                 scene.Load();
                 scene.ChildControlContainer.Load();
@@ -51,6 +52,11 @@ namespace NorreTo.Game
 
             // A full layout runs on every activation, whether the scene was just loaded or reused.
             scene.UpdateLayout();
+            // A scene loaded after the window got its size is told the size once laid out.
+            if (isLoading)
+            {
+                scene.OnWindowSizeChangedInternal();
+            }
 
             var updated = new List<Scene>(_activeScenes);
             int index = above != null ? updated.IndexOf(above) : -1;
