@@ -1,0 +1,172 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using NorreTo.Game;
+using NorreTo.Game.Controls;
+using MatchSolitaire.Client;
+using MatchSolitaire.Model;
+using MatchSolitaire.View;
+using MatchSolitaire.ViewModel;
+using Xunit;
+using static MatchSolitaire.Tests.GameTestHost;
+
+namespace MatchSolitaire.Tests
+{
+    /// <summary>
+    /// The jobs the home scene offers (replay, tutorial, difficulty, classic free play, the top
+    /// bar's toggles), each driven through the home scene of the one game of <see cref="GameTestHost"/>.
+    /// </summary>
+    public sealed class JobsHomeTests
+    {
+        private const int MainPageIndex = 1;
+
+        private static GameTestHost Host => GameTestHost.Instance;
+
+        private static JourneyStartScene Home => SceneManager.JourneyStartScene;
+
+        /// <summary>
+        /// Home on the given page, with any hint bubble closed (it would take the next touch).
+        /// </summary>
+        internal static void ShowHomePage(GameMain game, int pageIndex)
+        {
+            // Back from another scene, so the home shows the journey as it now stands.
+            GoHome(game);
+            game.Navigation.NavigateTo(SceneManager.StoreScene);
+            RunFrames(game, 10);
+            GoHome(game);
+            Home.AnimateToPage(pageIndex, TimeSpan.Zero, TimeSpan.Zero);
+            for (int i = 0; i < 120; i++)
+            {
+                if (Home.IsInstructionsVisible)
+                    Home.HideInstructions();
+                game.RunOneFrame();
+            }
+            Assert.Equal(pageIndex, Home.PageIndex);
+        }
+
+        private static T Find<T>(Control root, Func<T, bool> predicate) where T : Control
+        {
+            return Within(root).OfType<T>().Single(predicate);
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> Within(Control control)
+        {
+            yield return control;
+            foreach (var child in control.Children)
+            {
+                foreach (var descendant in Within(child))
+                    yield return descendant;
+            }
+        }
+
+        /// <summary>
+        /// A finger's tap on the middle of the control, as on the phone.
+        /// </summary>
+        internal static void TapButton(GameMain game, Control button)
+        {
+            // A hint bubble that came up meanwhile takes the next touch: it is closed first.
+            if (button.Scene == Home && Home.IsInstructionsVisible)
+            {
+                Home.HideInstructions();
+                RunFrames(game, 2);
+            }
+            TouchTap(game, button, button.RenderBounds.Center.ToVector2());
+        }
+
+        private static void TouchTap(GameMain game, Control control, Vector2 point)
+        {
+            var position = control.ToViewportPosition(point);
+            game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Began, TouchPointerId, position));
+            game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Ended, TouchPointerId, position));
+            RunFrames(game, 2);
+        }
+
+        private const int TouchPointerId = 1001;
+
+        [Fact]
+        public void Tutorial_Level1_GuidesTheFirstMatches_WithInstructionBubbles()
+        {
+            Host.Invoke(game =>
+            {
+                var journey = Journey.Main;
+                var settings = Settings.Instance.GetJourneySettings(journey.SaveName);
+                try
+                {
+                    GoHome(game);
+                    journey.UpdateSettings(settings.SetFurthestLevel(1).SetCurrentLevel(1));
+                    Settings.Instance.IsDialogDisabled = false;
+
+                    var previous = CurrentPlayView() is PlayView view ? GetGame(view) : null;
+                    var startTask = Home.StartJourney();
+                    RunUntil(game, () => startTask.IsCompleted, "the journey starts");
+                    var playView = GetPlayView();
+                    var cardGame = WaitForGame(game, playView, previous);
+                    var instructions = Within(playView).OfType<InstructionsView>().Single();
+
+                    Assert.Equal(1, TutorialSeries.Instance.ActiveLevel);
+                    Assert.Equal(1, TutorialSeries.Instance.ActiveStep);
+                    Assert.True(instructions.Visible);
+                    Assert.Equal("COLLECT ALL THE 3-OF-A-KIND MATCHES TO WIN!", instructions.Text);
+
+                    // The threes it points at are collected; the next bubble asks for the fours.
+                    var threes = cardGame.Board.PlayingStacks.Select(stack => stack.TopCard).Where(card => card != null && card.Value == CardValue.Three).ToList();
+                    Assert.Equal(cardGame.MatchSize, threes.Count);
+                    foreach (var card in threes)
+                    {
+                        Tap(game, playView, card.View.Center);
+                    }
+                    RunUntil(game, () => instructions.Visible && instructions.Text == "NOW COLLECT THE 4'S!", "the next instruction", 600);
+                    Assert.Equal(1, cardGame.MoveCount);
+                    Assert.Equal(2, TutorialSeries.Instance.ActiveStep);
+                }
+                finally
+                {
+                    Settings.Instance.IsDialogDisabled = true;
+                    GoHome(game);
+                    journey.UpdateSettings(Settings.Instance.GetJourneySettings(journey.SaveName).SetFurthestLevel(settings.FurthestLevelIndex).SetCurrentLevel(settings.CurrentLevelIndex));
+                }
+            });
+        }
+
+        [Fact]
+        public void Difficulty_JourneyLevel5_AsksFirst_AndDealsTheChosenDifficulty()
+        {
+            Host.Invoke(game =>
+            {
+                var journey = Journey.Main;
+                var settings = Settings.Instance.GetJourneySettings(journey.SaveName);
+                int difficulty = journey.DifficultyLevel;
+                try
+                {
+                    journey.DifficultyLevel = 1;
+                    journey.UpdateSettings(settings.SetFurthestLevel(5).SetCurrentLevel(5));
+                    ShowHomePage(game, MainPageIndex);
+                    var mainPage = Descendants(Home).OfType<MainFlipViewItem>().Single();
+                    var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
+                    var previous = CurrentPlayView() is PlayView view ? GetGame(view) : null;
+
+                    Assert.True(levelButton.Enabled, levelButton.Text);
+                    TapButton(game, levelButton);
+                    RunUntil(game, () => game.Navigation.CurrentScene is DifficultyMenu, "the difficulty menu is shown");
+                    RunFrames(game, 30);
+                    TapButton(game, Descendants(game.Navigation.CurrentScene).OfType<TextButton>().Single(button => button.Text == "HARD"));
+
+                    RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
+                    var cardGame = WaitForGame(game, GetPlayView(), previous);
+                    Assert.Equal(2, journey.DifficultyLevel);
+                    var level = journey.GetLevel(5);
+                    Assert.Equal(2, level.DifficultyLevel);
+                    Assert.Equal(level.Seed, cardGame.Seed);
+                    Assert.Equal(level.GameParameters, cardGame.Parameters);
+                }
+                finally
+                {
+                    GoHome(game);
+                    journey.DifficultyLevel = difficulty;
+                    journey.UpdateSettings(Settings.Instance.GetJourneySettings(journey.SaveName).SetFurthestLevel(settings.FurthestLevelIndex).SetCurrentLevel(settings.CurrentLevelIndex));
+                }
+            });
+        }
+    }
+}
