@@ -34,6 +34,8 @@ namespace MatchSolitaire.Tests
 
         private static readonly Lazy<GameTestHost> _instance = new Lazy<GameTestHost>(() => new GameTestHost(), LazyThreadSafetyMode.ExecutionAndPublication);
         private static readonly FieldInfo PlayViewGameField = typeof(PlayView).GetField("_game", BindingFlags.NonPublic | BindingFlags.Instance);
+        private static readonly Action RunUIThreadActions = typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+            .GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).CreateDelegate<Action>();
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
 
         public static GameTestHost Instance => _instance.Value;
@@ -76,9 +78,19 @@ namespace MatchSolitaire.Tests
                     error = e;
                 }
                 ready.Set();
-                foreach (Action action in _queue.GetConsumingEnumerable())
+                // Between the tests' actions the game thread still does what MonoGame asks of its UI thread
+                // (a texture loaded where the game client's answer arrives on another thread), as it does
+                // at every frame of the running game.
+                while (true)
                 {
-                    action();
+                    if (_queue.TryTake(out Action action, 10))
+                    {
+                        action();
+                    }
+                    else
+                    {
+                        RunUIThreadActions();
+                    }
                 }
             });
             thread.IsBackground = true;

@@ -146,7 +146,8 @@ namespace MatchSolitaire.Tests
                     var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
                     var previous = CurrentPlayView() is PlayView view ? GetGame(view) : null;
 
-                    Assert.True(levelButton.Enabled, levelButton.Text);
+                    // The home scrolls back to level 5's section before the button names that level.
+                    RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL 5", "the level button names level 5");
                     TapButton(game, levelButton);
                     RunUntil(game, () => game.Navigation.CurrentScene is DifficultyMenu, "the difficulty menu is shown");
                     RunFrames(game, 30);
