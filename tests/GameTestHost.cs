@@ -15,9 +15,12 @@ using MatchSolitaire.Model;
 using MatchSolitaire.View;
 using MatchSolitaire.ViewModel;
 using Xunit;
+using Xunit.Abstractions;
 
-// The tests share the game, its singletons and the app's data folder: they run one at a time.
+// The tests share the game, its singletons and the app's data folder: they run one at a time, in
+// the same order each run.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("MatchSolitaire.Tests.ByNameOrderer", "MatchSolitaire.Tests")]
 
 namespace MatchSolitaire.Tests
 {
@@ -147,7 +150,8 @@ namespace MatchSolitaire.Tests
                     return;
                 game.RunOneFrame();
             }
-            Assert.Fail("Timed out waiting until " + what);
+            var scene = game.Navigation.CurrentScene;
+            Assert.Fail($"Timed out waiting until {what} (scene {scene?.GetType().Name}, loaded {scene?.IsLoaded}, enabled {scene?.Enabled}, modal {scene?.ModalControl?.GetType().Name} {(scene?.ModalControl as InstructionsView)?.Text}, furthest level {Journey.Main.FurthestLevelIndex}, home page {SceneManager.JourneyStartScene.PageIndex})");
         }
 
         /// <summary>
@@ -155,6 +159,7 @@ namespace MatchSolitaire.Tests
         /// </summary>
         public static void Tap(GameMain game, Control control, Vector2 point)
         {
+            CloseHomeBubble(game, control);
             var window = control.ToViewportPosition(point);
             int x = (int)Math.Round(window.X);
             int y = (int)Math.Round(window.Y);
@@ -164,16 +169,46 @@ namespace MatchSolitaire.Tests
         }
 
         /// <summary>
+        /// A hint bubble that came up on the home scene meanwhile takes the next touch: it is closed first.
+        /// </summary>
+        public static void CloseHomeBubble(GameMain game, Control control)
+        {
+            if (control.Scene == SceneManager.JourneyStartScene)
+            {
+                HideHomeBubble(game);
+            }
+        }
+
+        private static void HideHomeBubble(GameMain game)
+        {
+            if (SceneManager.JourneyStartScene.IsInstructionsVisible)
+            {
+                // A bubble takes the scene's input (its modal) from the frame after it shows.
+                game.RunOneFrame();
+                SceneManager.JourneyStartScene.HideInstructions();
+                RunFrames(game, 2);
+            }
+        }
+
+        /// <summary>
         /// Back to the home scene, as the back button would go.
         /// </summary>
         public static void GoHome(GameMain game)
         {
+            bool navigated = false;
             while (game.Navigation.CanNavigateBack)
             {
                 game.Navigation.NavigateBack();
                 RunFrames(game, 2);
+                navigated = true;
             }
-            RunFrames(game, 10);
+            // What the return starts (queued rewards, the scroll to the furthest section) ends first; a
+            // bubble it shows (a reward's COLLECT, a hint) is closed as a player would.
+            for (int i = 0; i < (navigated ? 300 : 10); i++)
+            {
+                HideHomeBubble(game);
+                game.RunOneFrame();
+            }
             Assert.Same(SceneManager.JourneyStartScene, game.Navigation.CurrentScene);
         }
 
@@ -219,6 +254,14 @@ namespace MatchSolitaire.Tests
                 foreach (var descendant in Descendants(child))
                     yield return descendant;
             }
+        }
+    }
+
+    public sealed class ByNameOrderer : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(collection => collection.DisplayName, StringComparer.Ordinal);
         }
     }
 }

@@ -65,12 +65,7 @@ namespace MatchSolitaire.Tests
         /// </summary>
         internal static void TapButton(GameMain game, Control button)
         {
-            // A hint bubble that came up meanwhile takes the next touch: it is closed first.
-            if (button.Scene == Home && Home.IsInstructionsVisible)
-            {
-                Home.HideInstructions();
-                RunFrames(game, 2);
-            }
+            CloseHomeBubble(game, button);
             TouchTap(game, button, button.RenderBounds.Center.ToVector2());
         }
 

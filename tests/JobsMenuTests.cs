@@ -52,7 +52,7 @@ namespace MatchSolitaire.Tests
                 Assert.True(daily.CanShareGames);
                 HintFlags.HasShownDailyChallengeHint.Value = true;
 
-                ShowPage(game, 1);
+                JobsHomeTests.ShowHomePage(game, 1);
                 TapControl(game, Descendants(SceneManager.JourneyStartScene).OfType<ChallengeButton>().Single());
                 var completeScene = WaitForScene<DailyChallengeCompleteScene>(game);
                 TapControl(game, Descendants(completeScene).OfType<RoundButton>().Single(button => button.Image == ThemeManager.Instance.ShareButtonTexture));

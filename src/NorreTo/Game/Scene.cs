@@ -225,7 +225,7 @@ namespace NorreTo.Game
                         // reach the normal children. Starting from the current blur value lets a
                         // replacement modal continue from where the last one left off.
                         _blurAnimation.Start(_blurValue, 1, TimeSpan.Zero, TimeSpan.FromMilliseconds(300),
-                            () => _modalControl = value);
+                            null, () => _modalControl = value);
                     }
                     else
                     {
