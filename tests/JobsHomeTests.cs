@@ -164,5 +164,57 @@ namespace MatchSolitaire.Tests
                 }
             });
         }
+
+        [Fact]
+        public void TopBar_SoundAndDarkModeToggles_SwitchTheGameSoundAndTheme()
+        {
+            Host.Invoke(game =>
+            {
+                var theme = ThemeManager.Instance;
+                ShowHomePage(game, MainPageIndex);
+                var buttons = Descendants(Home).OfType<RoundButton>().ToList();
+                var soundButton = buttons.Single(button => button.Image == theme.SoundOnButtonTexture || button.Image == theme.SoundOffButtonTexture);
+                var darkModeButton = buttons.Single(button => button.Image == theme.DarkModeButtonTexture || button.Image == theme.LightModeButtonTexture);
+                bool sound = Settings.Instance.SoundEnabled;
+                bool dark = Settings.Instance.DarkMode;
+
+                TapButton(game, soundButton);
+                Assert.Equal(!sound, Settings.Instance.SoundEnabled);
+                Assert.Equal(!sound, game.Sound.Enabled);
+                Assert.Same(sound ? theme.SoundOffButtonTexture : theme.SoundOnButtonTexture, soundButton.Image);
+                // A round button ignores a tap that follows its last one within 250 ms.
+                RunFrames(game, 20);
+                TapButton(game, soundButton);
+                Assert.Equal(sound, game.Sound.Enabled);
+
+                TapButton(game, darkModeButton);
+                Assert.Equal(!dark, Settings.Instance.DarkMode);
+                Assert.Equal(dark ? ThemeMode.Light : ThemeMode.Dark, theme.Mode);
+                Assert.Same(dark ? theme.LightModeButtonTexture : theme.DarkModeButtonTexture, darkModeButton.Image);
+                RunFrames(game, 20);
+                TapButton(game, darkModeButton);
+                Assert.Equal(dark ? ThemeMode.Dark : ThemeMode.Light, theme.Mode);
+            });
+        }
+
+        [Fact]
+        public void ClassicFreePlay_Play_DealsAGameOfTheChosenKind()
+        {
+            Host.Invoke(game =>
+            {
+                ShowHomePage(game, JourneyStartScene.FreePlayFlipViewIndex);
+                var page = Descendants(Home).OfType<FreePlayFlipViewItem>().Single();
+                var playButton = Find<TextButton>(page, button => button.Text.StartsWith("PLAY"));
+                var previous = CurrentPlayView() is PlayView view ? GetGame(view) : null;
+
+                TapButton(game, playButton);
+                RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
+                var cardGame = WaitForGame(game, GetPlayView(), previous);
+                var settings = Settings.Instance;
+                Assert.Equal(CardGameParameters.Create(settings.MatchType, settings.SuitType, settings.DeckType, settings.GameType), cardGame.Parameters);
+
+                GoHome(game);
+            });
+        }
     }
 }
