@@ -216,5 +216,47 @@ namespace MatchSolitaire.Tests
                 GoHome(game);
             });
         }
+
+        [Fact]
+        public void ReplayLevel_LongPressOnLevel_TakesAnEarlierLevelFromTheKeypad()
+        {
+            Host.Invoke(game =>
+            {
+                var journey = Journey.Main;
+                int furthest = journey.FurthestLevelIndex;
+                try
+                {
+                    ShowHomePage(game, MainPageIndex);
+                    var mainPage = Descendants(Home).OfType<MainFlipViewItem>().Single();
+                    var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
+                    var keypad = Within(mainPage).OfType<NumberKeypad>().Single();
+
+                    // A finger held on LEVEL for more than half a second opens the keypad.
+                    var position = levelButton.ToViewportPosition(levelButton.RenderBounds.Center.ToVector2());
+                    game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Began, TouchPointerId, position));
+                    RunFrames(game, 45);
+                    game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Ended, TouchPointerId, position));
+                    RunFrames(game, 5);
+                    Assert.True(keypad.Visible);
+
+                    TapButton(game, Find<TextButton>(keypad, button => button.Text == "1"));
+                    TapButton(game, Find<TextButton>(keypad, button => button.Text == "2"));
+                    Assert.Equal("LEVEL 12", levelButton.Text);
+
+                    // A touch outside the keypad closes it.
+                    TouchTap(game, keypad, new Vector2(-10, -10));
+                    Assert.False(keypad.Visible);
+                    Assert.Equal(12, journey.CurrentLevelIndex);
+                    Assert.Equal(furthest, journey.FurthestLevelIndex);
+                    Assert.True(levelButton.Enabled);
+                    Assert.Equal("LEVEL 12", levelButton.Text);
+                }
+                finally
+                {
+                    journey.SetCurrentLevelIndex(journey.FurthestLevelIndex);
+                    GoHome(game);
+                }
+            });
+        }
     }
 }
