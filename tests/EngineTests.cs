@@ -191,7 +191,7 @@ namespace MatchSolitaire.Tests
         }
 
         [Fact]
-        public void ImageButton_PressAndReleaseOnIt_Taps_ReleaseOutside_DoesNot()
+        public void ImageButton_PressAndReleaseOnIt_Taps_ReleaseOutsideOrDrag_DoesNot()
         {
             int taps = 0;
             ImageButton button = null;
@@ -211,6 +211,12 @@ namespace MatchSolitaire.Tests
                 game.DispatchPointerEvent(Pointer(PointerEventState.Began, new Vector2(120, 110)));
                 game.DispatchPointerEvent(Pointer(PointerEventState.Moved, new Vector2(300, 300)));
                 game.DispatchPointerEvent(Pointer(PointerEventState.Ended, new Vector2(300, 300)));
+                Assert.Equal(1, taps);
+
+                // A press that moves more than a few pixels is a drag, let go to what lies beneath.
+                game.DispatchPointerEvent(Pointer(PointerEventState.Began, new Vector2(120, 110)));
+                game.DispatchPointerEvent(Pointer(PointerEventState.Moved, new Vector2(130, 110)));
+                game.DispatchPointerEvent(Pointer(PointerEventState.Ended, new Vector2(130, 110)));
                 Assert.Equal(1, taps);
             });
         }

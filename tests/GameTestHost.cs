@@ -160,6 +160,11 @@ namespace MatchSolitaire.Tests
         public static void Tap(GameMain game, Control control, Vector2 point)
         {
             CloseHomeBubble(game, control);
+            Press(game, control, point);
+        }
+
+        private static void Press(GameMain game, Control control, Vector2 point)
+        {
             var window = control.ToViewportPosition(point);
             int x = (int)Math.Round(window.X);
             int y = (int)Math.Round(window.Y);
@@ -185,9 +190,28 @@ namespace MatchSolitaire.Tests
             {
                 // A bubble takes the scene's input (its modal) from the frame after it shows.
                 game.RunOneFrame();
-                SceneManager.JourneyStartScene.HideInstructions();
-                RunFrames(game, 2);
+                CloseBubble(game, SceneManager.JourneyStartScene);
             }
+        }
+
+        /// <summary>
+        /// Closes the scene's instruction bubble as a player does: a bubble with a button (GOT IT,
+        /// COLLECT) by a tap on that button, one without by hiding it.
+        /// </summary>
+        public static void CloseBubble(GameMain game, Scene scene)
+        {
+            var bubble = Descendants(scene).OfType<InstructionsView>().Single();
+            var button = bubble.Children.OfType<TextButton>().SingleOrDefault(child => child.Visible);
+            if (button != null)
+            {
+                RunUntil(game, () => button.Enabled && bubble.Scale == Vector2.One, "the bubble has grown", 120);
+                Press(game, button, button.RenderBounds.Center.ToVector2());
+            }
+            else
+            {
+                (scene as JourneyStartScene)?.HideInstructions();
+            }
+            RunFrames(game, 2);
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace MatchSolitaire.Tests
             for (int i = 0; i < 120; i++)
             {
                 if (Home.IsInstructionsVisible)
-                    Home.HideInstructions();
+                    CloseBubble(game, Home);
                 game.RunOneFrame();
             }
             Assert.Equal(pageIndex, Home.PageIndex);
@@ -125,33 +125,50 @@ namespace MatchSolitaire.Tests
         }
 
         [Fact]
-        public void Difficulty_JourneyLevel5_AsksFirst_AndDealsTheChosenDifficulty()
+        public void Difficulty_ContinueFromAWonLevel4_AsksFirst_AndDealsLevel5AtTheChosenDifficulty()
         {
             Host.Invoke(game =>
             {
                 var journey = Journey.Main;
                 var settings = Settings.Instance.GetJourneySettings(journey.SaveName);
                 int difficulty = journey.DifficultyLevel;
+                // The remove-ads offer after the first game-over would wait for an answer.
+                HintFlags.HasShownAdOptions.Value = true;
                 try
                 {
                     journey.DifficultyLevel = 1;
-                    journey.UpdateSettings(settings.SetFurthestLevel(5).SetCurrentLevel(5));
+                    journey.UpdateSettings(settings.SetFurthestLevel(4).SetCurrentLevel(4));
                     ShowHomePage(game, MainPageIndex);
                     var mainPage = Descendants(Home).OfType<MainFlipViewItem>().Single();
                     var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
                     var previous = CurrentPlayView() is PlayView view ? GetGame(view) : null;
 
-                    // The home scrolls back to level 5's section before the button names that level.
-                    RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL 5", "the level button names level 5");
+                    // The home scrolls back to level 4's section before the button names that level.
+                    RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL 4", "the level button names level 4");
                     TapButton(game, levelButton);
+                    RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
+                    var playView = GetPlayView();
+                    var won = WaitForGame(game, playView, previous);
+                    foreach (var move in PlayViewTests.GetSolution(won, journey.GetLevel(4).SolutionBytes))
+                    {
+                        PlayViewTests.PlayMove(game, playView, won, move);
+                    }
+                    var gameOverView = PlayViewTests.GetGameOverView(playView);
+                    RunUntil(game, () => gameOverView.Visible, "the game-over view is shown");
+                    RunFrames(game, 90);
+
+                    // CONTINUE into level 5 asks for the difficulty first.
+                    var continueButton = Find<TextButton>(gameOverView, button => button.Parent == gameOverView && button.Text == "CONTINUE");
+                    Tap(game, gameOverView, continueButton.Position);
                     RunUntil(game, () => game.Navigation.CurrentScene is DifficultyMenu, "the difficulty menu is shown");
                     RunFrames(game, 30);
                     TapButton(game, Descendants(game.Navigation.CurrentScene).OfType<TextButton>().Single(button => button.Text == "HARD"));
 
-                    RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
-                    var cardGame = WaitForGame(game, GetPlayView(), previous);
+                    RunUntil(game, () => game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown again");
+                    var cardGame = WaitForGame(game, playView, won);
                     Assert.Equal(2, journey.DifficultyLevel);
                     var level = journey.GetLevel(5);
+                    Assert.Equal(5, journey.CurrentLevelIndex);
                     Assert.Equal(2, level.DifficultyLevel);
                     Assert.Equal(level.Seed, cardGame.Seed);
                     Assert.Equal(level.GameParameters, cardGame.Parameters);
@@ -160,6 +177,51 @@ namespace MatchSolitaire.Tests
                 {
                     GoHome(game);
                     journey.DifficultyLevel = difficulty;
+                    journey.UpdateSettings(Settings.Instance.GetJourneySettings(journey.SaveName).SetFurthestLevel(settings.FurthestLevelIndex).SetCurrentLevel(settings.CurrentLevelIndex));
+                }
+            });
+        }
+
+        /// <summary>
+        /// The first game of four of a kind opens with its tip; GOT IT, tapped as a player taps it,
+        /// closes the tip, saves its flag and leaves the game to play.
+        /// </summary>
+        [Fact]
+        public void FirstTimeTip_GotIt_ClosesTheTip_AndTheGameGoesOn()
+        {
+            Host.Invoke(game =>
+            {
+                var journey = Journey.Main;
+                var settings = Settings.Instance.GetJourneySettings(journey.SaveName);
+                // A level of one suit and one deck, whose first tip is MATCH 4!.
+                int levelIndex = Enumerable.Range(10, 30).First(index => journey.GetLevel(index).GameParameters is { MatchSize: 4, SuitCount: 1 } parameters && parameters.DeckCount != 26);
+                try
+                {
+                    journey.SetCurrentLevelIndex(levelIndex);
+                    ShowHomePage(game, MainPageIndex);
+                    var mainPage = Descendants(Home).OfType<MainFlipViewItem>().Single();
+                    var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
+                    RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL " + levelIndex, "the level button names the level");
+                    HintFlags.HasShownMatch4Hint.Value = false;
+                    Settings.Instance.IsDialogDisabled = false;
+
+                    TapButton(game, levelButton);
+                    RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
+                    var playView = GetPlayView();
+                    var instructions = Within(playView).OfType<InstructionsView>().Single();
+                    RunUntil(game, () => instructions.Visible && instructions.Text.StartsWith("MATCH 4!"), "the tip is shown", 600);
+                    RunFrames(game, 2);
+                    Assert.Same(instructions, SceneManager.PlayScene.ModalControl);
+
+                    CloseBubble(game, SceneManager.PlayScene);
+                    Assert.False(instructions.Visible && instructions.Text.StartsWith("MATCH 4!"));
+                    Assert.True(HintFlags.HasShownMatch4Hint);
+                    Assert.NotSame(instructions, SceneManager.PlayScene.ModalControl);
+                }
+                finally
+                {
+                    Settings.Instance.IsDialogDisabled = true;
+                    GoHome(game);
                     journey.UpdateSettings(Settings.Instance.GetJourneySettings(journey.SaveName).SetFurthestLevel(settings.FurthestLevelIndex).SetCurrentLevel(settings.CurrentLevelIndex));
                 }
             });

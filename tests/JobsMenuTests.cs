@@ -75,6 +75,42 @@ namespace MatchSolitaire.Tests
             });
         }
 
+        /// <summary>
+        /// Drags that start on the Store's tiles scroll its list down to the last tile and buy
+        /// nothing; a tap on a tile still opens its purchase (the billing stand-in's sheet).
+        /// </summary>
+        [Fact]
+        public void Store_DragsStartingOnTilesScrollTheList_ATapOpensThePurchase()
+        {
+            Host.Invoke(game =>
+            {
+                LeaveTitle(game);
+                TapControl(game, SceneManager.JourneyStartScene.CoinView);
+                var store = WaitForScene<StoreScene>(game);
+                var scrollView = Descendants(store).OfType<ScrollView>().Single();
+                var tiles = Descendants(store).OfType<StoreTileView>().Where(tile => tile.Visible).ToList();
+                float Bottom(Control control) => control.ToViewportPosition(new Vector2(0, control.Size.Height)).Y;
+                RunUntil(game, () => tiles.All(tile => tile.Product != null), "the prices are shown");
+
+                using var printed = new PrintedOutput();
+                for (int drag = 0; drag < 10 && Bottom(tiles[^1]) > Bottom(scrollView); drag++)
+                {
+                    var from = scrollView.RenderBounds.Center.ToVector2();
+                    Assert.Contains(tiles, tile => tile.HitTest(tile.UnprojectFromScreen(scrollView.ToViewportPosition(from))));
+                    PlayViewTests.Drag(game, scrollView, from, from - new Vector2(0, 300));
+                    RunFrames(game, 30);
+                }
+                Assert.True(Bottom(tiles[^1]) <= Bottom(scrollView));
+                Assert.Same(store, game.Navigation.CurrentScene);
+                Assert.DoesNotContain("[billing]", printed.Text);
+
+                var coins = tiles.Last(tile => tile.ProductId.StartsWith("coins") && Bottom(tile) <= Bottom(scrollView));
+                TapControl(game, coins);
+                RunUntil(game, () => printed.Text.Contains("[billing] purchase sheet for " + coins.ProductId), "the purchase sheet is shown");
+                GoHome(game);
+            });
+        }
+
         [Fact]
         public void Community_ChatAndFollow_OpenTheirLinks()
         {
@@ -278,7 +314,7 @@ namespace MatchSolitaire.Tests
         /// What the game prints (the Android stand-in prints every intent that leaves the app)
         /// while it is in use.
         /// </summary>
-        private sealed class PrintedOutput : IDisposable
+        internal sealed class PrintedOutput : IDisposable
         {
             private readonly TextWriter _output = Console.Out;
             private readonly StringWriter _printed = new StringWriter();

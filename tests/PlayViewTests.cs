@@ -28,7 +28,7 @@ namespace MatchSolitaire.Tests
         /// </summary>
         private static readonly CardGameParameters SmallGame = CardGameParameters.Create(2, 1, 5);
 
-        private static GameOverView GetGameOverView(PlayView playView) => playView.Children.OfType<GameOverView>().Single();
+        internal static GameOverView GetGameOverView(PlayView playView) => playView.Children.OfType<GameOverView>().Single();
 
         private static void Settle(GameMain game, PlayView playView, CardGame cardGame)
         {
@@ -124,7 +124,7 @@ namespace MatchSolitaire.Tests
             });
         }
 
-        private static List<CardMove> GetSolution(CardGame cardGame, byte[] solutionBytes)
+        internal static List<CardMove> GetSolution(CardGame cardGame, byte[] solutionBytes)
         {
             if (solutionBytes != null)
                 return SolutionEncoding.Default.FromBytes(cardGame, solutionBytes).ToList();
@@ -140,7 +140,7 @@ namespace MatchSolitaire.Tests
                 : CardMove.Move(move.Sources.Select(Same).ToList(), Same(move.Destination))).ToList();
         }
 
-        private static void PlayMove(GameMain game, PlayView playView, CardGame cardGame, CardMove move)
+        internal static void PlayMove(GameMain game, PlayView playView, CardGame cardGame, CardMove move)
         {
             int moveCount = cardGame.MoveCount;
             if (move.MoveType == CardMoveType.Deal)
@@ -164,7 +164,7 @@ namespace MatchSolitaire.Tests
             Settle(game, playView, cardGame);
         }
 
-        private static void Drag(GameMain game, Control control, Vector2 from, Vector2 to)
+        internal static void Drag(GameMain game, Control control, Vector2 from, Vector2 to)
         {
             void Mouse(Vector2 point, ButtonState state)
             {
@@ -181,6 +181,44 @@ namespace MatchSolitaire.Tests
             }
             Mouse(to, ButtonState.Released);
             RunFrames(game, 2);
+        }
+
+        /// <summary>
+        /// A long press on the game-over view's game label copies the won game (its link, hint and
+        /// solution) to the clipboard, which the Android stand-in prints.
+        /// </summary>
+        [Fact]
+        public void GameOver_LongPressOnTheGameLabel_CopiesTheGameToTheClipboard()
+        {
+            Host.Invoke(game =>
+            {
+                JobsMenuTests.UseActivity();
+                var (playView, cardGame) = StartFreePlay(game, SmallGame, 13);
+                foreach (var move in GetSolution(cardGame, null))
+                {
+                    PlayMove(game, playView, cardGame, move);
+                }
+                var gameOverView = GetGameOverView(playView);
+                RunUntil(game, () => gameOverView.Visible, "the game-over view is shown");
+                RunFrames(game, 90);
+
+                var label = (NorreTo.Game.Controls.Label)typeof(GameOverView).GetField("_nameLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gameOverView);
+                var position = label.ToViewportPosition(label.RenderBounds.Center.ToVector2());
+                using var printed = new JobsMenuTests.PrintedOutput();
+                // A finger held on the label for longer than half a second of the clock.
+                game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Began, 1001, position));
+                var held = DateTime.UtcNow.AddMilliseconds(700);
+                while (DateTime.UtcNow < held)
+                {
+                    game.RunOneFrame();
+                }
+                game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Ended, 1001, position));
+                RunUntil(game, () => printed.Text.Contains("[android] clipboard:"), "the game is copied");
+
+                Assert.Contains("[android] clipboard: " + cardGame.ToString(CardGameParametersFormat.Link, false) + " ", printed.Text);
+                Assert.Equal("COPIED TO CLIPBOARD", label.Text);
+                GoHome(game);
+            });
         }
 
         [Fact]

@@ -141,14 +141,16 @@ namespace MatchSolitaire.View
             _leftButton = new TextButton
             {
                 Origin = Origin.MiddleRight,
-                TappedAction = LeftButton_Tapped
+                TappedAction = LeftButton_Tapped,
+                LongPressAction = SafeAsync.Action(NameLabel_LongPressed)
             };
             AddChild(_leftButton);
 
             _rightButton = new TextButton
             {
                 Origin = Origin.MiddleLeft,
-                TappedAction = RightButton_Tapped
+                TappedAction = RightButton_Tapped,
+                LongPressAction = SafeAsync.Action(NameLabel_LongPressed)
             };
             AddChild(_rightButton);
 

@@ -383,7 +383,7 @@ namespace MatchSolitaire.View
                     return true;
                 }
             }
-            return base.HandlePointerPressed(e);
+            return base.HandlePointerEvent(e);
         }
 
         /// <summary>

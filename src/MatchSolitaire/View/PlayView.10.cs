@@ -155,7 +155,13 @@ namespace MatchSolitaire.View
 			}
 
 			if (_game == game)
-				NextJourneyLevel();
+			{
+				// Level 5 asks for the difficulty first, as a start from home does.
+				if (journey.CurrentLevelIndex == 5)
+					await SceneManager.PlayScene.StartJourney();
+				else
+					NextJourneyLevel();
+			}
 		}
 
 		/// <summary>

@@ -7,7 +7,9 @@ namespace MatchSolitaire.View
     /// <summary>
     /// Turns the pointer events of one control into a tap gesture: a press that hits the delegate
     /// captures the pointer and begins the gesture, and a release that still hits it ends the
-    /// gesture and reports a tap. Moving off the target ends the gesture without a tap.
+    /// gesture and reports a tap. Moving off the target ends the gesture without a tap; moving more
+    /// than PressJitter pixels lets go of the pointer, so a scroll view or flip view beneath carries
+    /// on with the drag.
     /// </summary>
     public sealed class TapGestureRecognizer
     {
@@ -16,12 +18,18 @@ namespace MatchSolitaire.View
         /// </summary>
         private static readonly TimeSpan TapSequenceTime = TimeSpan.FromMilliseconds(400);
 
+        /// <summary>
+        /// A press that moves further than this on either axis, in screen pixels, is no tap.
+        /// </summary>
+        private const int PressJitter = 5;
+
         private readonly ITapGestureDelegate _delegate;
 
         private int _pointerId = -1;
         private bool _isInGesture;
         private int _tapCount;
         private DateTime _lastTapTime = DateTime.MinValue;
+        private Vector2 _pressOrigin;
 
         public TapGestureRecognizer(ITapGestureDelegate gestureDelegate)
         {
@@ -45,6 +53,7 @@ namespace MatchSolitaire.View
                         return false;
 
                     _pointerId = e.PointerId;
+                    _pressOrigin = e.ScreenPosition;
                     _delegate.CapturePointer(_pointerId);
                     _isInGesture = true;
                     _delegate.OnBeginGesture();
@@ -53,6 +62,19 @@ namespace MatchSolitaire.View
                 case PointerEventState.Moved:
                     if (!IsTracking || e.PointerId != _pointerId)
                         return false;
+
+                    if (Math.Abs(e.ScreenPosition.X - _pressOrigin.X) > PressJitter || Math.Abs(e.ScreenPosition.Y - _pressOrigin.Y) > PressJitter)
+                    {
+                        // A drag: the pointer is let go to whatever scrolls beneath.
+                        _delegate.ReleasePointer(_pointerId);
+                        _pointerId = -1;
+                        if (_isInGesture)
+                        {
+                            _isInGesture = false;
+                            _delegate.OnEndGesture();
+                        }
+                        return false;
+                    }
 
                     if (_isInGesture && !_delegate.HitTest(e))
                     {

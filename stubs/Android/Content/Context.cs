@@ -230,7 +230,13 @@ namespace Android.Content
         public ClipData PrimaryClip
         {
             get { lock (_sync) return _primaryClip; }
-            set { lock (_sync) _primaryClip = value; }
+            set
+            {
+                lock (_sync) _primaryClip = value;
+                // What is copied is shown on standard output, as an intent that leaves the app is.
+                var item = value?.ItemCount > 0 ? value.GetItemAt(0) : null;
+                Console.WriteLine($"[android] clipboard: {item?.Text ?? item?.Uri?.ToString()}");
+            }
         }
     }
 

@@ -6,7 +6,8 @@ namespace NorreTo.Game.Controls
     /// <summary>
     /// A button showing a texture, tinted with ForegroundColor and fitted into its bounds. A
     /// press released on the button is a tap; a press held for 500 ms is a long press, which
-    /// replaces the tap. It shrinks a little while pressed.
+    /// replaces the tap. It shrinks a little while pressed. A press that moves more than PressJitter
+    /// pixels lets go of the pointer, so a scroll view or flip view beneath carries on with the drag.
     /// </summary>
     public class ImageButton : Control
     {
@@ -17,8 +18,14 @@ namespace NorreTo.Game.Controls
 
         private const int NoPointerId = -1;
 
+        /// <summary>
+        /// A press that moves further than this on either axis is no tap.
+        /// </summary>
+        private const int PressJitter = 5;
+
         private int _pointerId = NoPointerId;
         private TimeSpan _pressedTime;
+        private Vector2 _pressOrigin;
         private bool _isPressedInside;
         private bool _isLongPress;
 
@@ -86,6 +93,7 @@ namespace NorreTo.Game.Controls
             _pressedTime = TimeSpan.Zero;
             _isPressedInside = true;
             _isLongPress = false;
+            _pressOrigin = e.GetPosition(this);
             CapturePointer(e.PointerId);
             return true;
         }
@@ -94,6 +102,13 @@ namespace NorreTo.Game.Controls
         {
             if (e.PointerId != _pointerId || e.IsHovering)
             {
+                return false;
+            }
+            var point = e.GetPosition(this);
+            if (Math.Abs(point.X - _pressOrigin.X) > PressJitter || Math.Abs(point.Y - _pressOrigin.Y) > PressJitter)
+            {
+                EndPress();
+                ReleasePointer(e.PointerId);
                 return false;
             }
             _isPressedInside = HitTest(e);
