@@ -23,7 +23,7 @@ namespace MatchSolitaire.Tests
 {
     /// <summary>
     /// The menus a player reaches from Home: sharing the daily games, the community links, About,
-    /// the credits and the developer tools, driven by taps on the run's one game; what leaves the
+    /// the credits, the language list and the developer tools, driven by taps on the run's one game; what leaves the
     /// app is the intent the Android stand-in prints.
     /// </summary>
     public sealed class JobsMenuTests
@@ -138,6 +138,32 @@ namespace MatchSolitaire.Tests
                 TapControl(game, last);
                 Assert.Contains("act=android.intent.action.VIEW dat=https://social.example/kjdover", printed.Text);
 
+                LeaveTitle(game);
+            });
+        }
+
+        /// <summary>
+        /// Each language is listed under its name in itself, every character of which has a glyph
+        /// in the font (a character without one measures nothing).
+        /// </summary>
+        [Fact]
+        public void Settings_Language_ListsEachLanguageUnderItsWholeName()
+        {
+            Host.Invoke(game =>
+            {
+                var settings = OpenFromTitle<SettingsScene>(game, "SETTINGS");
+                TapButton(game, settings, "LANGUAGE");
+                var languages = Descendants(settings).OfType<LanguageView>().Single();
+                Assert.True(languages.Visible);
+                var names = Descendants(settings).OfType<TextButton>().Where(button => button.Parent?.Parent == languages).ToList();
+                Assert.Equal(6, names.Count);
+                foreach (var name in names)
+                {
+                    foreach (var rune in name.Text.EnumerateRunes())
+                        Assert.True(name.Font.MeasureString(rune.ToString()).X > 0, name.Text + " has no glyph for " + rune);
+                }
+
+                languages.Hide();
                 LeaveTitle(game);
             });
         }

@@ -9,7 +9,8 @@ namespace ContentGenerator
     /// Rasterises a TrueType font into white coverage pages (premultiplied: every channel is the
     /// coverage) and writes the engine's bitmap-font XNB (reader NorreTo.GameEngine.BitmapFontReader:
     /// page names, line height, then per glyph code point, page, x, y, width, height, x offset,
-    /// y offset, x advance) with one Texture2D XNB per page beside it.
+    /// y offset, x advance) with one Texture2D XNB per page beside it. A second font draws the
+    /// characters the first lacks, of those it is given.
     /// </summary>
     internal static unsafe class FontAtlas
     {
@@ -21,38 +22,54 @@ namespace ContentGenerator
         }
 
         /// <param name="fontPath">The .ttf file.</param>
+        /// <param name="fallbackPath">The .ttf file that draws those of <paramref name="fallbackCodePoints"/> the first
+        /// lacks, scaled to the same line height.</param>
         /// <param name="assetPath">The font's XNB path without extension, e.g. Content/Fonts/basefont.</param>
         /// <param name="lineHeight">Pixels from one baseline to the next.</param>
         /// <param name="pageSize">Width and height of each page.</param>
-        public static int Write(string fontPath, string assetPath, IEnumerable<int> codePoints, int lineHeight, int pageSize)
+        public static int Write(string fontPath, string fallbackPath, ICollection<int> fallbackCodePoints, string assetPath, IEnumerable<int> codePoints, int lineHeight, int pageSize)
         {
             byte[] ttf = File.ReadAllBytes(fontPath);
+            byte[] fallbackTtf = File.ReadAllBytes(fallbackPath);
             var glyphs = new List<Glyph>();
             var pages = new List<Image>();
 
             fixed (byte* data = ttf)
+            fixed (byte* fallbackData = fallbackTtf)
             {
                 var info = new StbTrueType.stbtt_fontinfo();
                 if (StbTrueType.stbtt_InitFont(info, data, 0) == 0)
                     throw new InvalidDataException("Not a TrueType font: " + fontPath);
+                var fallback = new StbTrueType.stbtt_fontinfo();
+                if (StbTrueType.stbtt_InitFont(fallback, fallbackData, 0) == 0)
+                    throw new InvalidDataException("Not a TrueType font: " + fallbackPath);
 
                 int ascent, descent, lineGap;
                 StbTrueType.stbtt_GetFontVMetrics(info, &ascent, &descent, &lineGap);
                 float scale = (float)lineHeight / (ascent - descent + lineGap);
                 int baseline = (int)Math.Round(ascent * scale);
+                StbTrueType.stbtt_GetFontVMetrics(fallback, &ascent, &descent, &lineGap);
+                float fallbackScale = (float)lineHeight / (ascent - descent + lineGap);
 
                 Image page = null;
                 int penX = 0, penY = 0, rowHeight = 0;
 
                 foreach (int codePoint in codePoints)
                 {
+                    var font = info;
+                    float fontScale = scale;
                     if (codePoint != ' ' && StbTrueType.stbtt_FindGlyphIndex(info, codePoint) == 0)
-                        continue;
+                    {
+                        if (!fallbackCodePoints.Contains(codePoint) || StbTrueType.stbtt_FindGlyphIndex(fallback, codePoint) == 0)
+                            continue;
+                        font = fallback;
+                        fontScale = fallbackScale;
+                    }
 
                     int advance, leftSideBearing;
-                    StbTrueType.stbtt_GetCodepointHMetrics(info, codePoint, &advance, &leftSideBearing);
+                    StbTrueType.stbtt_GetCodepointHMetrics(font, codePoint, &advance, &leftSideBearing);
                     int x0, y0, x1, y1;
-                    StbTrueType.stbtt_GetCodepointBitmapBox(info, codePoint, scale, scale, &x0, &y0, &x1, &y1);
+                    StbTrueType.stbtt_GetCodepointBitmapBox(font, codePoint, fontScale, fontScale, &x0, &y0, &x1, &y1);
                     int width = Math.Max(0, x1 - x0);
                     int height = Math.Max(0, y1 - y0);
 
@@ -75,7 +92,7 @@ namespace ContentGenerator
                     {
                         var coverage = new byte[width * height];
                         fixed (byte* output = coverage)
-                            StbTrueType.stbtt_MakeCodepointBitmap(info, output, width, height, width, scale, scale, codePoint);
+                            StbTrueType.stbtt_MakeCodepointBitmap(font, output, width, height, width, fontScale, fontScale, codePoint);
                         for (int y = 0; y < height; y++)
                         {
                             for (int x = 0; x < width; x++)
@@ -97,7 +114,7 @@ namespace ContentGenerator
                         Height = height,
                         XOffset = x0,
                         YOffset = baseline + y0,
-                        XAdvance = (int)Math.Round(advance * scale),
+                        XAdvance = (int)Math.Round(advance * fontScale),
                     });
 
                     penX += width + Padding;

@@ -8,7 +8,9 @@
 //   - every sound effect and voice-over as a silent 16-bit PCM XNB, at least as long as its loop
 //     marker;
 //   - the bitmap font Fonts/basefont as glyph pages rasterised from Debian's DejaVu Sans
-//     (package fonts-dejavu-core), covering every character of the code's string literals,
+//     (package fonts-dejavu-core), covering every character of the code's string literals
+//     and of the language list's names (the game's TranslationInfo.NativeName, from .NET's
+//     culture data), those DejaVu Sans lacks from Droid Sans Fallback (fonts-droid-fallback),
 //     and Effects/msdf as a plain texture-times-colour effect (see Mgfx.cs);
 //   - the background images as blank PNGs.
 // The level tables under Content/Data are written by tools/LevelDataGenerator with the game's
@@ -24,12 +26,18 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using MatchSolitaire.Localization;
 
 namespace ContentGenerator
 {
     internal static class Program
     {
         const string FontFile = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
+
+        /// <summary>
+        /// Draws the characters of the language names that DejaVu Sans lacks (the Chinese name).
+        /// </summary>
+        const string FallbackFontFile = "/usr/share/fonts/truetype/droid/DroidSansFallbackFull.ttf";
 
         /// <summary>
         /// The font's distance between baselines: a normal-size line (scale 0.75) is then 27
@@ -86,6 +94,8 @@ namespace ContentGenerator
             string fontName = Regex.Match(themeManager, @"AddBitmapFont\(""([^""]+)""").Groups[1].Value;
             if (!File.Exists(FontFile))
                 throw new FileNotFoundException("The font is rasterised from DejaVu Sans: install the Debian package fonts-dejavu-core.", FontFile);
+            if (!File.Exists(FallbackFontFile))
+                throw new FileNotFoundException("The Chinese language name is rasterised from Droid Sans Fallback: install the Debian package fonts-droid-fallback.", FallbackFontFile);
 
             var codePoints = new SortedSet<int>(Enumerable.Range(0x20, 0x7F - 0x20));
             foreach (var file in Directory.EnumerateFiles(src, "*.cs", SearchOption.AllDirectories))
@@ -97,7 +107,17 @@ namespace ContentGenerator
                 }
             }
 
-            int glyphCount = FontAtlas.Write(FontFile, ContentPath(content, fontName, ""), codePoints, FontLineHeight, FontPageSize);
+            // LanguageView lists each language (AddButton("de")) under its name in itself.
+            string languageView = File.ReadAllText(Path.Combine(src, "MatchSolitaire", "View", "LanguageView.cs"));
+            var nameCodePoints = new HashSet<int>();
+            foreach (Match match in Regex.Matches(languageView, @"AddButton\(""([^""]+)"""))
+            {
+                foreach (Rune rune in TranslationInfo.FromCultureName(match.Groups[1].Value).NativeName.EnumerateRunes())
+                    nameCodePoints.Add(rune.Value);
+            }
+            codePoints.UnionWith(nameCodePoints);
+
+            int glyphCount = FontAtlas.Write(FontFile, FallbackFontFile, nameCodePoints, ContentPath(content, fontName, ""), codePoints, FontLineHeight, FontPageSize);
             Console.WriteLine("ContentGenerator: {0} glyphs of {1} code points in {2}", glyphCount, codePoints.Count, fontName);
             return 2;
         }
