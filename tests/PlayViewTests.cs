@@ -124,6 +124,56 @@ namespace MatchSolitaire.Tests
             });
         }
 
+        [Fact]
+        public void Journey_LevelFromTheData_OffersHint_WhoseMovesLeadToItsSolutionsFirstMatch()
+        {
+            Host.Invoke(game =>
+            {
+                var journey = Journey.Main;
+                // Level 8, replayed: past the tutorial, where hints are free, and its solution moves
+                // cards before its first match.
+                const int levelIndex = 8;
+                HintFlags.HasShownHintButtonHint.Value = true;
+                HintFlags.HasShownHintAutoplayButtonHint.Value = true;
+                try
+                {
+                    journey.SetCurrentLevelIndex(levelIndex);
+                    // LEVEL on the home's main page starts it.
+                    JobsHomeTests.ShowHomePage(game, 1);
+                    var mainPage = Descendants(SceneManager.JourneyStartScene).OfType<MainFlipViewItem>().Single();
+                    var levelButton = Descendants(SceneManager.JourneyStartScene).OfType<TextButton>().Single(button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
+                    var previous = CurrentPlayView() is PlayView view ? GetGame(view) : null;
+                    RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL 8", "the level button names level 8");
+                    JobsHomeTests.TapButton(game, levelButton);
+                    RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
+                    var playView = GetPlayView();
+                    var cardGame = WaitForGame(game, playView, previous);
+
+                    var hintButton = playView.Children.OfType<PowerUpButton>().Single(button => button.Image == ThemeManager.Instance.HintButtonTexture);
+                    Assert.True(hintButton.Visible);
+                    var solution = SolutionEncoding.Default.FromBytes(cardGame, journey.GetLevel(levelIndex).SolutionBytes).ToList();
+                    int firstMatch = solution.FindIndex(move => move.MoveType == CardMoveType.Match);
+                    Assert.True(firstMatch > 0);
+
+                    // HINT highlights the next match and opens its autoplay half, which plays up to it.
+                    Tap(game, playView, hintButton.Position);
+                    RunFrames(game, 30);
+                    Tap(game, hintButton, new Vector2(hintButton.RenderBounds.Right + 40, hintButton.RenderBounds.Center.Y));
+                    RunUntil(game, () => cardGame.MoveCount == firstMatch, "the hint's moves are played", 600);
+                    Settle(game, playView, cardGame);
+                    Assert.Equal(solution.Take(firstMatch).Select(move => move.ToString()), cardGame.GetMoves().Select(move => move.ToString()));
+
+                    PlayMove(game, playView, cardGame, solution[firstMatch]);
+                    Assert.Equal(1, cardGame.MatchesCompleteCount);
+                }
+                finally
+                {
+                    journey.SetCurrentLevelIndex(journey.FurthestLevelIndex);
+                    GoHome(game);
+                }
+            });
+        }
+
         private static List<CardMove> GetSolution(CardGame cardGame, byte[] solutionBytes)
         {
             if (solutionBytes != null)

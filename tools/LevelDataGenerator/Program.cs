@@ -2,15 +2,20 @@
 // (N = 1..25, 1000 levels each) with the harder variants journey_1-1.pbon and journey_1-2.pbon
 // for levels 5-200, and Content/Data/unsolvable.pbon, all with the game's own
 // JourneyReaderWriter and SeedValidator, so the files are in the format the game reads.
-// Placeholder data: no solutions are stored (the game checks for their absence), the seed
-// list is empty (the validator then accepts every seed), and the level parameters follow the
-// ladder below.
+// Placeholder data: levels 4-100 of the tables that hold them store the solution the game's
+// own GameSolver finds (a seed it cannot solve within its limit gives way to the next seed, so
+// these levels are known to be winnable), for the hints and the world record; the tutorial's
+// fixed deals (1-3) and the levels past 100 store none (the game checks for their absence).
+// The seed list is empty (the validator then accepts every seed), and the level parameters
+// follow the ladder below.
 //
 // Usage: dotnet run --project tools/LevelDataGenerator -- <Content folder>
 
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using MatchSolitaire.Model;
 using NorreTo.Serialization.PortableBinary;
 
@@ -22,6 +27,22 @@ namespace LevelDataGenerator
         const int LevelsPerTable = 1000;
         const int FirstDifficultyLevel = 5;
         const int LastDifficultyLevel = 200;
+
+        /// <summary>
+        /// The levels past the tutorial up to this one are solved, and store their solution.
+        /// </summary>
+        const int SolvedLevelCount = 100;
+
+        /// <summary>
+        /// The solver's limit for one seed, its estimate of the memory it uses (GameSolver
+        /// ResourceLimit): it bounds the search by its size rather than by time, so every machine
+        /// chooses the same seeds. 12 MB takes the least time in all: a smaller limit passes over
+        /// more seeds, a larger one searches longer on seeds that are passed over anyway.
+        /// </summary>
+        const long SolverResourceLimit = 12L << 20;
+
+        static int _solvedCount;
+        static int _laterSeedCount;
 
         /// <summary>
         /// Seeds are drawn below this: the validator's mask without a seed list (2^20 - 1).
@@ -85,7 +106,7 @@ namespace LevelDataGenerator
                 new SeedValidator(new Dictionary<CardGameParameters, SeedList>()).WriteTo(new PortableBinaryObjectWriter(stream));
             }
 
-            Console.WriteLine("LevelDataGenerator: {0} levels in {1}", TableCount * LevelsPerTable, data);
+            Console.WriteLine("LevelDataGenerator: {0} levels in {1}, {2} solved ({3} on a later seed)", TableCount * LevelsPerTable, data, _solvedCount, _laterSeedCount);
             return 0;
         }
 
@@ -103,9 +124,41 @@ namespace LevelDataGenerator
                 levels.Add(new JourneyLevelInfo(GetParameters(level, difficulty), GetSeed(level)));
             }
 
+            // Solving takes nearly all of the time; each level is solved on its own, so the order
+            // makes no difference.
+            int solvedLevels = Math.Min(SolvedLevelCount - (table - 1) * LevelsPerTable, LevelsPerTable);
+            Parallel.For(Tutorial.Length, solvedLevels, new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount }, index =>
+            {
+                levels[index] = Solve(levels[index].GameParameters, levels[index].Seed);
+            });
+
             using (var stream = File.Create(path))
             {
                 readerWriter.WriteTo(stream, levels);
+            }
+        }
+
+        /// <summary>
+        /// Solves the game as the hint deals it again, from the seed alone; a seed the solver
+        /// cannot solve within its limit gives way to the next one.
+        /// </summary>
+        static JourneyLevelInfo Solve(CardGameParameters parameters, int seed)
+        {
+            var solver = new GameSolver { ResourceLimit = SolverResourceLimit };
+            solver.SetSolverParameters(parameters);
+            Interlocked.Increment(ref _solvedCount);
+            for (int attempt = 0; ; attempt++)
+            {
+                var game = CardGame.Create(parameters);
+                game.Generate(seed);
+                if (solver.Solve(game))
+                {
+                    if (attempt > 0)
+                        Interlocked.Increment(ref _laterSeedCount);
+                    return new JourneyLevelInfo(parameters, seed, SolutionEncoding.Default.ToBytes(game));
+                }
+
+                seed = seed % (SeedLimit - 1) + 1;
             }
         }
 
