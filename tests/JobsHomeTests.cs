@@ -45,6 +45,21 @@ namespace MatchSolitaire.Tests
             Assert.Equal(pageIndex, Home.PageIndex);
         }
 
+        /// <summary>
+        /// LEVEL on Home's main page, once it names the journey's current level, tapped; returns
+        /// when the play scene shows.
+        /// </summary>
+        internal static void StartLevelFromHome(GameMain game, int levelIndex)
+        {
+            ShowHomePage(game, MainPageIndex);
+            var mainPage = Descendants(Home).OfType<MainFlipViewItem>().Single();
+            var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
+            // The home scrolls back to the level's section before the button names that level.
+            RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL " + levelIndex, "the level button names level " + levelIndex);
+            TapButton(game, levelButton);
+            RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
+        }
+
         private static T Find<T>(Control root, Func<T, bool> predicate) where T : Control
         {
             return Within(root).OfType<T>().Single(predicate);
@@ -78,6 +93,21 @@ namespace MatchSolitaire.Tests
         }
 
         private const int TouchPointerId = 1001;
+
+        /// <summary>
+        /// A finger held at the window position for longer than half a second of the clock, which
+        /// the long presses are timed by.
+        /// </summary>
+        internal static void TouchHold(GameMain game, Vector2 position)
+        {
+            game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Began, TouchPointerId, position));
+            var held = DateTime.UtcNow.AddMilliseconds(700);
+            while (DateTime.UtcNow < held)
+            {
+                game.RunOneFrame();
+            }
+            game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Ended, TouchPointerId, position));
+        }
 
         [Fact]
         public void Tutorial_Level1_GuidesTheFirstMatches_WithInstructionBubbles()
@@ -138,15 +168,8 @@ namespace MatchSolitaire.Tests
                 {
                     journey.DifficultyLevel = 1;
                     journey.UpdateSettings(settings.SetFurthestLevel(4).SetCurrentLevel(4));
-                    ShowHomePage(game, MainPageIndex);
-                    var mainPage = Descendants(Home).OfType<MainFlipViewItem>().Single();
-                    var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
                     var previous = CurrentPlayView() is PlayView view ? GetGame(view) : null;
-
-                    // The home scrolls back to level 4's section before the button names that level.
-                    RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL 4", "the level button names level 4");
-                    TapButton(game, levelButton);
-                    RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
+                    StartLevelFromHome(game, 4);
                     var playView = GetPlayView();
                     var won = WaitForGame(game, playView, previous);
                     foreach (var move in PlayViewTests.GetSolution(won, journey.GetLevel(4).SolutionBytes))
@@ -198,15 +221,9 @@ namespace MatchSolitaire.Tests
                 try
                 {
                     journey.SetCurrentLevelIndex(levelIndex);
-                    ShowHomePage(game, MainPageIndex);
-                    var mainPage = Descendants(Home).OfType<MainFlipViewItem>().Single();
-                    var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
-                    RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL " + levelIndex, "the level button names the level");
                     HintFlags.HasShownMatch4Hint.Value = false;
                     Settings.Instance.IsDialogDisabled = false;
-
-                    TapButton(game, levelButton);
-                    RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
+                    StartLevelFromHome(game, levelIndex);
                     var playView = GetPlayView();
                     var instructions = Within(playView).OfType<InstructionsView>().Single();
                     RunUntil(game, () => instructions.Visible && instructions.Text.StartsWith("MATCH 4!"), "the tip is shown", 600);
@@ -292,12 +309,10 @@ namespace MatchSolitaire.Tests
                     var mainPage = Descendants(Home).OfType<MainFlipViewItem>().Single();
                     var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
                     var keypad = Within(mainPage).OfType<NumberKeypad>().Single();
+                    RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL " + journey.CurrentLevelIndex, "the level button names the current level");
 
                     // A finger held on LEVEL for more than half a second opens the keypad.
-                    var position = levelButton.ToViewportPosition(levelButton.RenderBounds.Center.ToVector2());
-                    game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Began, TouchPointerId, position));
-                    RunFrames(game, 45);
-                    game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Ended, TouchPointerId, position));
+                    TouchHold(game, levelButton.ToViewportPosition(levelButton.RenderBounds.Center.ToVector2()));
                     RunFrames(game, 5);
                     Assert.True(keypad.Visible);
 

@@ -138,14 +138,8 @@ namespace MatchSolitaire.Tests
                 try
                 {
                     journey.SetCurrentLevelIndex(levelIndex);
-                    // LEVEL on the home's main page starts it.
-                    JobsHomeTests.ShowHomePage(game, 1);
-                    var mainPage = Descendants(SceneManager.JourneyStartScene).OfType<MainFlipViewItem>().Single();
-                    var levelButton = Descendants(SceneManager.JourneyStartScene).OfType<TextButton>().Single(button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
                     var previous = CurrentPlayView() is PlayView view ? GetGame(view) : null;
-                    RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL 8", "the level button names level 8");
-                    JobsHomeTests.TapButton(game, levelButton);
-                    RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
+                    JobsHomeTests.StartLevelFromHome(game, levelIndex);
                     var playView = GetPlayView();
                     var cardGame = WaitForGame(game, playView, previous);
 
@@ -253,16 +247,8 @@ namespace MatchSolitaire.Tests
                 RunFrames(game, 90);
 
                 var label = (NorreTo.Game.Controls.Label)typeof(GameOverView).GetField("_nameLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gameOverView);
-                var position = label.ToViewportPosition(label.RenderBounds.Center.ToVector2());
                 using var printed = new JobsMenuTests.PrintedOutput();
-                // A finger held on the label for longer than half a second of the clock.
-                game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Began, 1001, position));
-                var held = DateTime.UtcNow.AddMilliseconds(700);
-                while (DateTime.UtcNow < held)
-                {
-                    game.RunOneFrame();
-                }
-                game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Ended, 1001, position));
+                JobsHomeTests.TouchHold(game, label.ToViewportPosition(label.RenderBounds.Center.ToVector2()));
                 RunUntil(game, () => printed.Text.Contains("[android] clipboard:"), "the game is copied");
 
                 Assert.Contains("[android] clipboard: " + cardGame.ToString(CardGameParametersFormat.Link, false) + " ", printed.Text);
