@@ -145,7 +145,7 @@ namespace MatchSolitaire.Tests
 
                     var hintButton = playView.Children.OfType<PowerUpButton>().Single(button => button.Image == ThemeManager.Instance.HintButtonTexture);
                     Assert.True(hintButton.Visible);
-                    var solution = SolutionEncoding.Default.FromBytes(cardGame, journey.GetLevel(levelIndex).SolutionBytes).ToList();
+                    var solution = GetSolution(cardGame, journey.GetLevel(levelIndex).SolutionBytes);
                     int firstMatch = solution.FindIndex(move => move.MoveType == CardMoveType.Match);
                     Assert.True(firstMatch > 0);
 

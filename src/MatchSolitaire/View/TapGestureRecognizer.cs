@@ -66,13 +66,7 @@ namespace MatchSolitaire.View
                     if (Math.Abs(e.ScreenPosition.X - _pressOrigin.X) > PressJitter || Math.Abs(e.ScreenPosition.Y - _pressOrigin.Y) > PressJitter)
                     {
                         // A drag: the pointer is let go to whatever scrolls beneath.
-                        _delegate.ReleasePointer(_pointerId);
-                        _pointerId = -1;
-                        if (_isInGesture)
-                        {
-                            _isInGesture = false;
-                            _delegate.OnEndGesture();
-                        }
+                        StopTracking();
                         return false;
                     }
 
@@ -88,23 +82,30 @@ namespace MatchSolitaire.View
                     if (!IsTracking || e.PointerId != _pointerId)
                         return false;
 
-                    _delegate.ReleasePointer(_pointerId);
-                    _pointerId = -1;
-
-                    if (_isInGesture)
+                    if (StopTracking() && _delegate.HitTest(e))
                     {
-                        _isInGesture = false;
-                        _delegate.OnEndGesture();
-
-                        if (_delegate.HitTest(e))
-                        {
-                            OnTapped(e);
-                        }
+                        OnTapped(e);
                     }
                     return true;
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Lets go of the pointer and ends the gesture; true when the press was still a gesture,
+        /// which a release on the target then makes a tap.
+        /// </summary>
+        private bool StopTracking()
+        {
+            _delegate.ReleasePointer(_pointerId);
+            _pointerId = -1;
+            if (!_isInGesture)
+                return false;
+
+            _isInGesture = false;
+            _delegate.OnEndGesture();
+            return true;
         }
 
         /// <summary>
