@@ -245,6 +245,32 @@ namespace MatchSolitaire.Tests
         }
 
         [Fact]
+        public void GiftBubble_CollectedAsItAppears_LeavesHomeUnblurredForTheNextTouch()
+        {
+            Host.Invoke(game =>
+            {
+                ShowHomePage(game, MainPageIndex);
+                // A friend's gift that came while the game was in the background shows when the
+                // player comes back to it.
+                Journey.Main.QueueRewardForDisplay(Reward.CreateCoinReward(5, null, RewardSource.Gift));
+                foreach (var name in new[] { "OnDeactivated", "OnActivated" })
+                {
+                    typeof(Microsoft.Xna.Framework.Game).GetMethod(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(game, new object[] { game, EventArgs.Empty });
+                }
+                RunUntil(game, () => Home.IsInstructionsVisible, "the gift's COLLECT bubble is shown", 600);
+
+                // COLLECT is tapped at once, before a frame has made the bubble the scene's modal.
+                var collect = Descendants(Home).OfType<InstructionsView>().Single().Children.OfType<TextButton>().Single(button => button.Visible);
+                TouchTap(game, collect, collect.RenderBounds.Center.ToVector2());
+                Assert.False(Home.IsInstructionsVisible);
+                RunFrames(game, 30);
+                Assert.Null(Home.ModalControl);
+                Assert.False(Home.IsBlurEnabled);
+                GoHome(game);
+            });
+        }
+
+        [Fact]
         public void TopBar_SoundAndDarkModeToggles_SwitchTheGameSoundAndTheme()
         {
             Host.Invoke(game =>

@@ -175,7 +175,7 @@ namespace MatchSolitaire.View
         {
             Trace.Write(0xAA3A1A95u);
 
-            if (Scene.ModalControl != null)
+            if (Scene.ModalControl != null || Visible)
                 Scene.ModalControl = null;
 
             Visible = false;
@@ -346,7 +346,7 @@ namespace MatchSolitaire.View
         /// </summary>
         public void Cancel()
         {
-            if (Scene.ModalControl != null)
+            if (Scene.ModalControl != null || Visible)
                 Scene.ModalControl = null;
 
             Visible = false;

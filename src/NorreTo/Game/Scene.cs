@@ -205,8 +205,9 @@ namespace NorreTo.Game
             set
             {
                 // Reassigning the same control does nothing, so an animation already running is
-                // not restarted.
-                if (_modalControl != value)
+                // not restarted. Clearing also stops a blur fade-in that has not yet made its control
+                // modal, so a control closed at once does not become modal afterwards.
+                if (_modalControl != value || (value == null && _blurAnimation.IsRunning))
                 {
                     if (value == null)
                     {
