@@ -249,10 +249,10 @@ namespace MatchSolitaire.Tests
                 var label = (NorreTo.Game.Controls.Label)typeof(GameOverView).GetField("_nameLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gameOverView);
                 using var printed = new JobsMenuTests.PrintedOutput();
                 JobsHomeTests.TouchHold(game, label.ToViewportPosition(label.RenderBounds.Center.ToVector2()));
-                RunUntil(game, () => printed.Text.Contains("[android] clipboard:"), "the game is copied");
+                // The copy is made on the platform's UI thread; the label changes once it is done.
+                RunUntil(game, () => label.Text == "COPIED TO CLIPBOARD", "the label says the game is copied");
 
                 Assert.Contains("[android] clipboard: " + cardGame.ToString(CardGameParametersFormat.Link, false) + " ", printed.Text);
-                Assert.Equal("COPIED TO CLIPBOARD", label.Text);
                 GoHome(game);
             });
         }
