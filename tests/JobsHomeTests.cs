@@ -46,17 +46,25 @@ namespace MatchSolitaire.Tests
         }
 
         /// <summary>
-        /// LEVEL on Home's main page, once it names the journey's current level, tapped; returns
-        /// when the play scene shows.
+        /// LEVEL on Home's main page, once it names the level.
         /// </summary>
-        internal static void StartLevelFromHome(GameMain game, int levelIndex)
+        private static TextButton ShowLevelButton(GameMain game, int levelIndex)
         {
             ShowHomePage(game, MainPageIndex);
             var mainPage = Descendants(Home).OfType<MainFlipViewItem>().Single();
             var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
             // The home scrolls back to the level's section before the button names that level.
             RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL " + levelIndex, "the level button names level " + levelIndex);
-            TapButton(game, levelButton);
+            return levelButton;
+        }
+
+        /// <summary>
+        /// LEVEL on Home's main page, once it names the level, tapped; returns when the play scene
+        /// shows.
+        /// </summary>
+        internal static void StartLevelFromHome(GameMain game, int levelIndex)
+        {
+            TapButton(game, ShowLevelButton(game, levelIndex));
             RunUntil(game, () => SceneManager.PlayScene.IsLoaded && game.Navigation.CurrentScene == SceneManager.PlayScene, "the play scene is shown");
         }
 
@@ -331,11 +339,8 @@ namespace MatchSolitaire.Tests
                 int furthest = journey.FurthestLevelIndex;
                 try
                 {
-                    ShowHomePage(game, MainPageIndex);
-                    var mainPage = Descendants(Home).OfType<MainFlipViewItem>().Single();
-                    var levelButton = Find<TextButton>(mainPage, button => button.Parent == mainPage && button.Text.StartsWith("LEVEL"));
-                    var keypad = Within(mainPage).OfType<NumberKeypad>().Single();
-                    RunUntil(game, () => levelButton.Enabled && levelButton.Text == "LEVEL " + journey.CurrentLevelIndex, "the level button names the current level");
+                    var levelButton = ShowLevelButton(game, journey.CurrentLevelIndex);
+                    var keypad = Within(levelButton.Parent).OfType<NumberKeypad>().Single();
 
                     // A finger held on LEVEL for more than half a second opens the keypad.
                     TouchHold(game, levelButton.ToViewportPosition(levelButton.RenderBounds.Center.ToVector2()));
