@@ -9,8 +9,8 @@
 //     marker;
 //   - the bitmap font Fonts/basefont as glyph pages rasterised from Debian's DejaVu Sans
 //     (package fonts-dejavu-core), covering every character of the code's string literals
-//     and of the language list's names (the game's TranslationInfo.NativeName, from .NET's
-//     culture data), those DejaVu Sans lacks from Droid Sans Fallback (fonts-droid-fallback),
+//     and of the language list's names and number separators (the game's TranslationInfo, from
+//     .NET's culture data), those DejaVu Sans lacks from Droid Sans Fallback (fonts-droid-fallback),
 //     and Effects/msdf as a plain texture-times-colour effect (see Mgfx.cs);
 //   - the background images as blank PNGs.
 // The level tables under Content/Data are written by tools/LevelDataGenerator with the game's
@@ -107,12 +107,15 @@ namespace ContentGenerator
                 }
             }
 
-            // LanguageView lists each language (AddButton("de")) under its name in itself.
+            // LanguageView lists each language (AddButton("de")) under its name in itself; numbers
+            // are drawn in the language's culture, with its group and decimal separators.
             string languageView = File.ReadAllText(Path.Combine(src, "MatchSolitaire", "View", "LanguageView.cs"));
             var nameCodePoints = new HashSet<int>();
             foreach (Match match in Regex.Matches(languageView, @"AddButton\(""([^""]+)"""))
             {
-                foreach (Rune rune in TranslationInfo.FromCultureName(match.Groups[1].Value).NativeName.EnumerateRunes())
+                var language = TranslationInfo.FromCultureName(match.Groups[1].Value);
+                var numberFormat = language.CultureInfo.NumberFormat;
+                foreach (Rune rune in (language.NativeName + numberFormat.NumberGroupSeparator + numberFormat.NumberDecimalSeparator).EnumerateRunes())
                     nameCodePoints.Add(rune.Value);
             }
             codePoints.UnionWith(nameCodePoints);
