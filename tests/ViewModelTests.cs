@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using MatchSolitaire.Localization;
+using MatchSolitaire.Analytics;
 using MatchSolitaire.Model;
 using MatchSolitaire.ViewModel;
 using Xunit;
@@ -124,8 +125,22 @@ namespace MatchSolitaire.Tests
                 Assert.False(daily.TryRestoreStreak());
                 Assert.Equal(1, daily.GetStreakCount());
 
-                journey.CollectReward(Reward.CreateCoinReward(price + 7));
-                Assert.True(daily.TryRestoreStreak());
+                // Analytics as MainActivity.OnCreate sets it up, which the host leaves out; it is on
+                // while the game client is.
+                JobsMenuTests.UseActivity();
+                AnalyticsManager.Instance.Initialize(new BackwardCompatibleFirebaseAnalyticsProvider());
+                Settings.Instance.IsGameClientDisabled = false;
+                try
+                {
+                    journey.CollectReward(Reward.CreateCoinReward(price + 7));
+                    Assert.True(daily.TryRestoreStreak());
+                    Assert.Contains("event restore_streak Bundle[{value=5}]", Firebase.Analytics.FirebaseAnalytics.GetInstance(null).Records);
+                }
+                finally
+                {
+                    Settings.Instance.IsGameClientDisabled = true;
+                    AnalyticsManager.Instance.Initialize();
+                }
                 Assert.Equal(7, journey.CoinCount);
                 Assert.Equal(6, daily.GetStreakCount());
                 Assert.Equal(0, daily.GetStreakHigh());

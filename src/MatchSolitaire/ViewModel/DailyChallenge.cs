@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using NorreTo.Diagnostics;
+using MatchSolitaire.Analytics;
 using MatchSolitaire.Model;
 
 namespace MatchSolitaire.ViewModel
@@ -293,6 +294,7 @@ namespace MatchSolitaire.ViewModel
 
             Settings.Instance.DailyStatistics = new GameSeriesStatistics(saved.Period, saved.Rating, saved.Streak + streakHigh, saved.NextPeriodScore, saved.CompletedCount, 0);
             Trace.Write(1720966351u, $"Streak restored: {streakHigh}");
+            AnalyticsManager.Instance.RestoreStreak(streakHigh);
             return true;
         }
 
