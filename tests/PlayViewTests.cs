@@ -149,10 +149,11 @@ namespace MatchSolitaire.Tests
                     int firstMatch = solution.FindIndex(move => move.MoveType == CardMoveType.Match);
                     Assert.True(firstMatch > 0);
 
-                    // HINT highlights the next match and opens its autoplay half, which plays up to it.
+                    // HINT highlights the next match and opens its autoplay half, which plays up to it
+                    // when its image, drawn 47 pixels right of HINT's centre, is tapped in the middle.
                     Tap(game, playView, hintButton.Position);
                     RunFrames(game, 30);
-                    Tap(game, hintButton, new Vector2(hintButton.RenderBounds.Right + 40, hintButton.RenderBounds.Center.Y));
+                    Tap(game, hintButton, hintButton.RenderBounds.Center.ToVector2() + new Vector2(47, 0));
                     RunUntil(game, () => cardGame.MoveCount == firstMatch, "the hint's moves are played", 600);
                     Settle(game, playView, cardGame);
                     Assert.Equal(solution.Take(firstMatch).Select(move => move.ToString()), cardGame.GetMoves().Select(move => move.ToString()));
@@ -229,15 +230,18 @@ namespace MatchSolitaire.Tests
 
         /// <summary>
         /// A long press on the game-over view's game label copies the won game (its link, hint and
-        /// solution) to the clipboard, which the Android stand-in prints.
+        /// solution) to the clipboard, which the Android stand-in prints. A two-suit game won, the
+        /// next one opens without the tip of a first two-suit game.
         /// </summary>
         [Fact]
-        public void GameOver_LongPressOnTheGameLabel_CopiesTheGameToTheClipboard()
+        public void GameOver_LongPressOnTheGameLabel_CopiesTheGameToTheClipboard_AndEndsTheTwoSuitTip()
         {
             Host.Invoke(game =>
             {
                 JobsMenuTests.UseActivity();
-                var (playView, cardGame) = StartFreePlay(game, SmallGame, 13);
+                var twoSuits = CardGameParameters.Create(2, 2, 5);
+                HintFlags.HasCompletedMultiSuitLevel.Value = false;
+                var (playView, cardGame) = StartFreePlay(game, twoSuits, 13);
                 foreach (var move in GetSolution(cardGame, null))
                 {
                     PlayMove(game, playView, cardGame, move);
@@ -253,7 +257,25 @@ namespace MatchSolitaire.Tests
                 RunUntil(game, () => label.Text == "COPIED TO CLIPBOARD", "the label says the game is copied");
 
                 Assert.Contains("[android] clipboard: " + cardGame.ToString(CardGameParametersFormat.Link, false) + " ", printed.Text);
-                GoHome(game);
+
+                // The next free game warns that it is not known to be solvable; no two-suit tip follows.
+                Settings.Instance.IsDialogDisabled = false;
+                try
+                {
+                    GoHome(game);
+                    game.Navigation.NavigateTo(SceneManager.PlayScene);
+                    SceneManager.PlayScene.StartFreePlay(twoSuits, 14);
+                    var bubble = Descendants(SceneManager.PlayScene).OfType<InstructionsView>().Single();
+                    RunUntil(game, () => bubble.Visible && bubble.Text.StartsWith("OFF THE RAILS!"), "the free game's warning is shown");
+                    CloseBubble(game, SceneManager.PlayScene);
+                    RunFrames(game, 60);
+                    Assert.False(bubble.Visible && bubble.Text.StartsWith("MULTIPLE SUITS!"));
+                }
+                finally
+                {
+                    Settings.Instance.IsDialogDisabled = true;
+                    GoHome(game);
+                }
             });
         }
 

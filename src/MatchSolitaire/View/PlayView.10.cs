@@ -70,6 +70,13 @@ namespace MatchSolitaire.View
 			if (isFirstCompletion && LevelName != null)
 				AnalyticsManager.Instance.EndLevel(LevelName, true);
 
+			// A kind of level's tips are shown until a level of that kind has been won.
+			if (game.SuitCount > 1) HintFlags.HasCompletedMultiSuitLevel.Value = true;
+			if (game.HasStock) HintFlags.HasCompletedHalfDealLevel.Value = true;
+			if (game.IsClosed) HintFlags.HasCompletedClosedDealLevel.Value = true;
+			if (game.HasBlockers) HintFlags.HasCompletedBlockerLevel.Value = true;
+			if (game.HasPlanters) HintFlags.HasCompletedPlanterLevel.Value = true;
+
 			// The cards still on the table (games that end when the collectibles are out) fall
 			// off it.
 			_cardFallView.Start(_cardSpriteBatch.ToList(), WindowBounds);

@@ -259,13 +259,13 @@ namespace MatchSolitaire.View
 
         public override bool HitTest(Vector2 point)
         {
-            return HitTestPrimary(point) || HitTestSecondary(point);
+            return HitTestPrimary(point, HitTestScale) || HitTestSecondary(point);
         }
 
-        private bool HitTestPrimary(Vector2 point)
+        private bool HitTestPrimary(Vector2 point, float scale)
         {
             var bounds = RenderBounds;
-            var radius = bounds.Width * 0.5f * HitTestScale;
+            var radius = bounds.Width * 0.5f * scale;
             return (point - bounds.Center.ToVector2()).LengthSquared() <= radius * radius;
         }
 
@@ -286,9 +286,10 @@ namespace MatchSolitaire.View
 
             if (e.State == PointerEventState.Began)
             {
-                // The primary half wins where the two overlap.
+                // The drawn primary image wins where the two overlap; its enlarged touch area takes
+                // only what the secondary half leaves.
                 var point = e.GetPosition(this);
-                _isSecondaryPress = !HitTestPrimary(point) && HitTestSecondary(point);
+                _isSecondaryPress = !HitTestPrimary(point, 1f) && HitTestSecondary(point);
             }
 
             return _tapRecognizer.HandlePointerEvent(e);
