@@ -11,10 +11,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using MatchSolitaire.Client;
 using MatchSolitaire.Protocol;
+using MatchSolitaire.View;
 using MatchSolitaire.ViewModel;
 using NorreTo.Library;
 using NorreTo.PlatformServices;
 using Xunit;
+using static MatchSolitaire.Tests.GameTestHost;
 
 namespace MatchSolitaire.Tests
 {
@@ -183,20 +185,22 @@ namespace MatchSolitaire.Tests
     public sealed class ClientTests : IDisposable
     {
         readonly GameServerFixture _server;
-        readonly bool _wasClientDisabled;
         static readonly NorreTo.KeyChain.KeyChain _keyChain = new NorreTo.KeyChain.KeyChain("com.draritia.matchsolitaire");
 
         public ClientTests(GameServerFixture server)
         {
             _server = server;
-            // Other tests switch the client off for the whole process.
-            _wasClientDisabled = Settings.Instance.IsGameClientDisabled;
             Settings.Instance.IsGameClientDisabled = false;
         }
 
+        /// <summary>
+        /// The other tests run with the client off, as the game host switches it, and with no level
+        /// synced that would move the journey past the levels they set.
+        /// </summary>
         public void Dispose()
         {
-            Settings.Instance.IsGameClientDisabled = _wasClientDisabled;
+            Settings.Instance.IsGameClientDisabled = true;
+            Settings.Instance.SyncedLevelIndex = 0;
         }
 
         static GameClient Client => GameClient.Instance;
@@ -379,6 +383,71 @@ namespace MatchSolitaire.Tests
 
             // A code links once.
             Assert.True(await Client.TryLinkDeviceAsync(entered) > 0);
+        }
+
+        /// <summary>
+        /// A new device links from the Title page (SETTINGS › LINK › NEW DEVICE, the old device's
+        /// code, LINK): the sync that follows is handled on the game thread, and Home, flipped to
+        /// afterwards, shows the daily button of the linked account's level.
+        /// </summary>
+        [Fact]
+        public async Task LinkNewDevice_SyncsOnTheGameThread_AndHomeThenShowsTheLinkedLevelsDailyButton()
+        {
+            var host = GameTestHost.Instance;
+            Settings.Instance.IsGameClientDisabled = false;
+            var journey = Journey.Main;
+            // The old device, at the host's level, past the daily challenge's.
+            NewInstall();
+            Assert.True(await SyncAsync());
+            var created = await Client.TryCreateLinkCodeAsync();
+            Assert.True(created.ErrorCode == ErrorCode.Success);
+
+            NewInstall();
+            int syncedOn = 0;
+            EventHandler synced = (sender, e) => syncedOn = Environment.CurrentManagedThreadId;
+            host.Invoke(game =>
+            {
+                try
+                {
+                    // The new device is at level 5, where Home has no daily button.
+                    journey.UpdateSettings(Settings.Instance.GetJourneySettings(journey.SaveName).SetFurthestLevel(5).SetCurrentLevel(5));
+                    GoHome(game);
+                    JobsMenuTests.ShowPage(game, 0);
+                    JobsMenuTests.ShowPage(game, 1);
+                    var daily = Descendants(SceneManager.JourneyStartScene).OfType<ChallengeButton>().Single();
+                    Assert.False(daily.Visible);
+
+                    var settings = JobsMenuTests.OpenFromTitle<SettingsScene>(game, "SETTINGS");
+                    JobsMenuTests.TapButton(game, settings, "LINK");
+                    JobsMenuTests.TapButton(game, JobsMenuTests.WaitForScene<LinkScene>(game), "NEW DEVICE");
+                    var enterCode = JobsMenuTests.WaitForScene<LinkEnterCodeScene>(game);
+                    CloseBubble(game, enterCode);
+                    RunFrames(game, 30);
+                    CloseBubble(game, enterCode);
+                    foreach (char digit in VerhoeffCheckDigitEncoding.EncodeValueWithCheckDigit(created.LinkCode))
+                    {
+                        JobsMenuTests.TapButton(game, enterCode, digit.ToString());
+                    }
+                    GameClient.Instance.ProgressSynced += synced;
+                    JobsMenuTests.TapButton(game, enterCode, "LINK");
+                    var bubble = Descendants(enterCode).OfType<InstructionsView>().Single();
+                    RunUntil(game, () => bubble.Visible && bubble.Text == "DEVICE SUCCESSFULLY LINKED.", "the device is linked");
+                    CloseBubble(game, enterCode);
+                    RunUntil(game, () => syncedOn != 0, "the progress is synced");
+
+                    Assert.Equal(host.ThreadId, syncedOn);
+                    Assert.Equal(GameTestHost.JourneyLevel, journey.FurthestLevelIndex);
+                    Assert.Same(SceneManager.JourneyStartScene, game.Navigation.CurrentScene);
+                    JobsMenuTests.ShowPage(game, 1);
+                    Assert.True(daily.Visible);
+                }
+                finally
+                {
+                    GameClient.Instance.ProgressSynced -= synced;
+                    journey.UpdateSettings(Settings.Instance.GetJourneySettings(journey.SaveName).SetFurthestLevel(GameTestHost.JourneyLevel).SetCurrentLevel(GameTestHost.JourneyLevel));
+                    GoHome(game);
+                }
+            });
         }
 
         [Fact]

@@ -301,7 +301,7 @@ namespace MatchSolitaire.Tests
             RunFrames(game, 10);
         }
 
-        private static T OpenFromTitle<T>(GameMain game, string button) where T : Scene
+        internal static T OpenFromTitle<T>(GameMain game, string button) where T : Scene
         {
             GoHome(game);
             UseActivity();
@@ -316,7 +316,7 @@ namespace MatchSolitaire.Tests
             ShowPage(game, 1);
         }
 
-        private static T WaitForScene<T>(GameMain game) where T : Scene
+        internal static T WaitForScene<T>(GameMain game) where T : Scene
         {
             RunUntil(game, () => game.Navigation.CurrentScene is T scene && scene.IsLoaded, "the " + typeof(T).Name + " is shown");
             RunFrames(game, 30);
@@ -332,7 +332,7 @@ namespace MatchSolitaire.Tests
 
         private static TextButton Button(Scene scene, string text) => Descendants(scene).OfType<TextButton>().Single(button => button.Text == text);
 
-        private static void TapButton(GameMain game, Scene scene, string text) => TapControl(game, Button(scene, text));
+        internal static void TapButton(GameMain game, Scene scene, string text) => TapControl(game, Button(scene, text));
 
         internal static void TapControl(GameMain game, Control control) => Tap(game, control, control.RenderBounds.Center.ToVector2());
 

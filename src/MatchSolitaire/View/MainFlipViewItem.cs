@@ -329,6 +329,7 @@ namespace MatchSolitaire.View
             }
 
             UpdateState();
+            UpdateChallengeButtons();
 
             MatchSolitaire.Analytics.AnalyticsManager.Instance.NavigateTo("MainScreen");
         }

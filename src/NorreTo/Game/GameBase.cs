@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -412,6 +413,8 @@ namespace NorreTo.Game
         {
             Trace.Write(0x41D2A7C0u, "Initialize");
             _gameThreadId = Environment.CurrentManagedThreadId;
+            // Code after an await begun on the game thread goes on there, at the next frame.
+            SynchronizationContext.SetSynchronizationContext(new GameThreadSynchronizationContext(this));
 
             // Content.RootDirectory is set by the subclass's constructor, which the asset
             // manager's content manager copies.
@@ -527,11 +530,42 @@ namespace NorreTo.Game
                 return Task.CompletedTask;
             }
             var completion = new TaskCompletionSource<bool>();
+            PostToGameThread(() =>
+            {
+                // An await that captured no context (a thread-pool caller's) goes on inline only on
+                // a thread without one, so the game thread's is set aside while the task completes.
+                var context = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
+                completion.TrySetResult(true);
+                SynchronizationContext.SetSynchronizationContext(context);
+            });
+            return completion.Task;
+        }
+
+        private void PostToGameThread(Action action)
+        {
             lock (_syncObject)
             {
-                _gameThreadContinuations.Add(completion);
+                _gameThreadContinuations.Add(action);
             }
-            return completion.Task;
+        }
+
+        /// <summary>
+        /// The game thread's context: what is posted to it runs on the game thread at the start
+        /// of the next frame.
+        /// </summary>
+        private sealed class GameThreadSynchronizationContext : SynchronizationContext
+        {
+            private readonly GameBase _game;
+
+            public GameThreadSynchronizationContext(GameBase game)
+            {
+                _game = game;
+            }
+
+            public override void Post(SendOrPostCallback callback, object state) => _game.PostToGameThread(() => callback(state));
+
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         internal bool IsGameThread
@@ -541,12 +575,12 @@ namespace NorreTo.Game
 
         private void RunGameThreadContinuations()
         {
-            List<TaskCompletionSource<bool>> continuations = null;
+            List<Action> continuations = null;
             lock (_syncObject)
             {
                 if (_gameThreadContinuations.Count > 0)
                 {
-                    continuations = new List<TaskCompletionSource<bool>>(_gameThreadContinuations);
+                    continuations = new List<Action>(_gameThreadContinuations);
                     _gameThreadContinuations.Clear();
                 }
             }
@@ -554,12 +588,12 @@ namespace NorreTo.Game
             {
                 return;
             }
-            foreach (TaskCompletionSource<bool> continuation in continuations)
+            foreach (Action continuation in continuations)
             {
                 // Awaiting code continues synchronously here, on the game thread.
                 try
                 {
-                    continuation.TrySetResult(true);
+                    continuation();
                 }
                 catch (Exception e)
                 {
@@ -811,7 +845,7 @@ namespace NorreTo.Game
         private readonly SoundService _sound;
         private readonly TouchPoints _touchPoints;
         private readonly object _syncObject = new object();
-        private readonly List<TaskCompletionSource<bool>> _gameThreadContinuations = new List<TaskCompletionSource<bool>>();
+        private readonly List<Action> _gameThreadContinuations = new List<Action>();
         private readonly Stack<RenderTarget2D> _renderTargetStack = new Stack<RenderTarget2D>();
         private readonly HashSet<int> _activeTouchIds = new HashSet<int>();
         private AssetManager _assets;
