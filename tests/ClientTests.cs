@@ -415,7 +415,7 @@ namespace MatchSolitaire.Tests
                     JobsMenuTests.ShowPage(game, 0);
                     JobsMenuTests.ShowPage(game, 1);
                     var daily = Descendants(SceneManager.JourneyStartScene).OfType<ChallengeButton>().Single();
-                    Assert.False(daily.Visible);
+                    RunUntil(game, () => !daily.Visible, "the daily button shrinks away");
 
                     var settings = JobsMenuTests.OpenFromTitle<SettingsScene>(game, "SETTINGS");
                     JobsMenuTests.TapButton(game, settings, "LINK");
