@@ -60,7 +60,7 @@ namespace MatchSolitaire.Tests
             };
             start.Environment["XDG_DATA_HOME"] = Path.Combine(_folder, "data");
             start.Environment["GAME_API_URL"] = $"http://127.0.0.1:{port}/api/";
-            start.Environment["ALSOFT_DRIVERS"] = "null";
+            start.Environment["ALSOFT_DRIVERS"] = "null,";
             _process = Process.Start(start);
             _process.OutputDataReceived += (sender, e) => { if (e.Data != null) _lines.Add(e.Data); };
             _process.ErrorDataReceived += (sender, e) => { if (e.Data != null) _lines.Add(e.Data); };
