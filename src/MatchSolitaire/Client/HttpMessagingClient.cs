@@ -249,13 +249,13 @@ namespace MatchSolitaire.Client
                     HttpContent content = null;
                     HttpResponseMessage httpResponse = null;
                     Stream readerStream = null;
+                    string encodedEncryptedSessionParams = null;
                     try
                     {
                         content = new ByteArrayContent(messageBytes);
                         content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
                         if (encrypt)
                         {
-                            string encodedEncryptedSessionParams;
                             using (MemoryStream encryptedSessionParamsStream = new MemoryStream())
                             {
                                 PortableBinaryObjectWriter sessionParamsWriter = new PortableBinaryObjectWriter(encryptedSessionParamsStream);
@@ -281,8 +281,8 @@ namespace MatchSolitaire.Client
                         }
 
                         // Redirects are not followed automatically; a 302 is answered by posting
-                        // the same bytes once more to the same URI. This second post omits the
-                        // session header, and a further redirect is treated as an error below.
+                        // the same bytes once more to the same URI. This second post carries the
+                        // same session header, and a further redirect is treated as an error below.
                         if (httpResponse.StatusCode == HttpStatusCode.Found)
                         {
                             Trace.Write("Redirect");
@@ -291,6 +291,10 @@ namespace MatchSolitaire.Client
 
                             content = new ByteArrayContent(messageBytes);
                             content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                            if (encrypt)
+                            {
+                                content.Headers.Add("X-HCP-SessionInfo", encodedEncryptedSessionParams);
+                            }
                             httpResponse = await _client.PostAsync(requestUri, content);
                         }
 
