@@ -856,6 +856,7 @@ namespace MatchSolitaire.Model
                 return;
             }
 
+            this.Seed = seed;
             int startSuit = 0;
             if (this.SuitCount <= 1)
             {
