@@ -14,7 +14,15 @@ namespace MatchSolitaire.Model
         {
             if (null == uri) { throw new ArgumentNullException(nameof(uri)); }
 
-            return ParseQueryString(uri.Query);
+            return ParseQueryString(uri.IsAbsoluteUri ? uri.Query : GetRelativeQuery(uri.OriginalString));
+        }
+
+        private static string GetRelativeQuery(string original)
+        {
+            int hash = original.IndexOf('#');
+            if (hash >= 0) { original = original.Substring(0, hash); }
+            int start = original.IndexOf('?');
+            return start < 0 ? string.Empty : original.Substring(start);
         }
 
         /// <summary>
