@@ -197,9 +197,6 @@ namespace MatchSolitaire.View
             // pool.
             using (var stringBuilder = PooledStringBuilder.Acquire())
             {
-                // Reads the advertising ID synchronously on the calling thread.
-                stringBuilder.Append($"GAID: {AdvertisingIdClient.GetAdvertisingIdInfo(Microsoft.Xna.Framework.Game.Activity).Id}\r\n");
-
                 AppendAdInfo(stringBuilder, AdManager.Instance.RewardedAdState,
                     AdManager.Instance.RewardedAdInfo, AdManager.Instance.LastRewardedAdInfo);
 
@@ -213,7 +210,15 @@ namespace MatchSolitaire.View
             }
 
             // The copy is not awaited. SafeAsync.Invoke handles completion.
-            SafeAsync.Invoke(ClipboardService.CopyTextAsync(text));
+            SafeAsync.Invoke(CopyWithAdvertisingIdAsync(text));
+        }
+
+        // The advertising ID is read on a background thread and put in front of the status text.
+        private static async Task CopyWithAdvertisingIdAsync(string text)
+        {
+            var activity = Microsoft.Xna.Framework.Game.Activity;
+            var advertisingId = await Task.Run(() => AdvertisingIdClient.GetAdvertisingIdInfo(activity).Id);
+            await ClipboardService.CopyTextAsync($"GAID: {advertisingId}\r\n{text}");
         }
 
         private static void AppendAdInfo(PooledStringBuilder stringBuilder, AdState adState, AdInfo adInfo, AdInfo lastAdInfo)
