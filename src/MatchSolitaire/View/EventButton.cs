@@ -343,7 +343,7 @@ namespace MatchSolitaire.View
             int barWidth = Size.Width / 2 / 4;
             int barMaxHeight = barWidth * 4;
 
-            var center = new Point(Size.Width / 2, Size.Height / 2);
+            var center = RenderBounds.Center;
             var maxBounds = new Rectangle(
                 center.X - barMaxHeight / 2, center.Y - barMaxHeight / 2,
                 barMaxHeight, barMaxHeight);
