@@ -13,6 +13,7 @@ using MatchSolitaire.Client;
 using MatchSolitaire.Protocol;
 using MatchSolitaire.View;
 using MatchSolitaire.ViewModel;
+using NorreTo.Game;
 using NorreTo.Library;
 using NorreTo.PlatformServices;
 using Xunit;
@@ -358,6 +359,36 @@ namespace MatchSolitaire.Tests
             Assert.Equal(created.PromoCode, gift.PromoCode);
             Assert.Equal(40, gift.Coins);
             Assert.True(gift.IsComplete);
+
+            // Sent from the game (Title › SOCIAL › GIFT), a second tap on SEND before the server has
+            // answered the first neither spends the coins again nor makes another code.
+            var host = GameTestHost.Instance;
+            Settings.Instance.IsGameClientDisabled = false;
+            host.Invoke(game =>
+            {
+                var community = JobsMenuTests.OpenFromTitle<CommunityScene>(game, "SOCIAL");
+                JobsMenuTests.TapButton(game, community, "GIFT");
+                var send = JobsMenuTests.WaitForScene<GiftSendScene>(game);
+                JobsMenuTests.TapButton(game, send, "4");
+                JobsMenuTests.TapButton(game, send, "0");
+                coins = Journey.Main.CoinCount;
+                var sendButton = Descendants(send).OfType<TextButton>().Single(button => button.Text == "SEND");
+                var at = sendButton.ToViewportPosition(sendButton.RenderBounds.Center.ToVector2());
+                using var printed = new JobsMenuTests.PrintedOutput();
+                for (int tap = 0; tap < 2; tap++)
+                {
+                    game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Began, JobsHomeTests.TouchPointerId, at));
+                    game.DispatchPointerEvent(new PointerEventArgs(PointerEventState.Ended, JobsHomeTests.TouchPointerId, at));
+                }
+                RunUntil(game, () => printed.Text.Contains("https://gift-redeem.example/redeem?code="), "the gift is shared");
+                RunFrames(game, 120);
+                Assert.Same(community, game.Navigation.CurrentScene);
+                Assert.Equal(coins - 40, Journey.Main.CoinCount);
+                GoHome(game);
+                JobsMenuTests.ShowPage(game, 1);
+            });
+            history = await Client.TryGetPromoHistoryAsync();
+            Assert.Equal(2, history.PromoInfos.Length);
         }
 
         [Fact]

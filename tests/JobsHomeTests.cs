@@ -100,7 +100,7 @@ namespace MatchSolitaire.Tests
             RunFrames(game, 2);
         }
 
-        private const int TouchPointerId = 1001;
+        internal const int TouchPointerId = 1001;
 
         /// <summary>
         /// A finger held at the window position for longer than half a second of the clock, which

@@ -26,6 +26,7 @@ namespace MatchSolitaire.View
 		TextButton _sendButton;
 		NumberKeypad _numberKeypad;
 		CoinView _coinView;
+		bool _isSending;
 
 		public GiftSendScene(GameBase game) : base(game)
 		{
@@ -170,6 +171,7 @@ namespace MatchSolitaire.View
 		{
 			base.OnNavigatedTo(e);
 
+			_isSending = false;
 			_numberKeypad.Clear();
 			_coinView.ResetCount(Journey.Main.CoinCount);
 
@@ -191,6 +193,12 @@ namespace MatchSolitaire.View
 
 		async Task SendButton_Tapped()
 		{
+			if (_isSending)
+			{
+				return;
+			}
+			_isSending = true;
+
 			int coinCount = _numberKeypad.Value;
 			if (coinCount > 0)
 			{
