@@ -1240,7 +1240,7 @@ namespace MatchSolitaire.View
                 var furthestCollectibleView = _collectibleViews[furthestSectionIndex];
                 OnCollectibleViewUnlocked(furthestCollectibleView);
             }
-            else if (furthestCollectibleId != _furthestCollectibleId)
+            else if (furthestSection != null && furthestCollectibleId != _furthestCollectibleId)
             {
                 var collectibleView = _collectibleViews[furthestSectionIndex];
                 collectibleView.CollectibleTheme = Theme.CollectibleThemes[furthestSection.CollectibleId];
