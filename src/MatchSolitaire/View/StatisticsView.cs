@@ -169,15 +169,18 @@ namespace MatchSolitaire.View
 
 			ScaleFrom(Vector2.Zero, Vector2.One, TimeSpan.Zero, TimeSpan.FromMilliseconds(250), () => { Visible = true; }, null, new CubicEase());
 
-			// Cached values are copied even when the call fails, so a failed result can overwrite
-			// them; only the throttle waits for Success.
+			// Cached values are copied only when the call succeeds, so a failed result keeps
+			// the last known ones; the throttle also waits for Success.
 			if (DateTime.UtcNow >= _nextUpdateTime)
 			{
 				var result = await GameClient.Instance.TryGetStatsAsync(Journey.Main.FurthestLevelIndex, true);
-				_cachedRank = result.Rank;
-				_cachedTopPercent = result.TopPercent;
-				_cachedNextLevelId = result.NextLevelId;
-				_cachedPreviousLevelId = result.PreviousLevelId;
+				if (result.Success)
+				{
+					_cachedRank = result.Rank;
+					_cachedTopPercent = result.TopPercent;
+					_cachedNextLevelId = result.NextLevelId;
+					_cachedPreviousLevelId = result.PreviousLevelId;
+				}
 				// With no histogram data the previous series stays in place.
 				if (result.HistogramData != null)
 				{
