@@ -124,6 +124,15 @@ namespace MatchSolitaire.Tests
                 TapButton(game, scene, "FOLLOW");
                 Assert.Contains("act=android.intent.action.VIEW dat=https://facebook.com/examplegames", printed.Text);
 
+                // Held past the half second of a long press, a button without a long-press action still taps.
+                using (var held = new PrintedOutput())
+                {
+                    var chat = Button(scene, "CHAT");
+                    JobsHomeTests.TouchHold(game, chat.ToViewportPosition(chat.RenderBounds.Center.ToVector2()));
+                    RunFrames(game, 2);
+                    Assert.Contains("act=android.intent.action.VIEW dat=https://discord.gg/example", held.Text);
+                }
+
                 LeaveTitle(game);
             });
         }

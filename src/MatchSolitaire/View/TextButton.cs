@@ -247,7 +247,7 @@ public sealed class TextButton : Control, ITapGestureDelegate
     {
         base.Update(gameTime);
 
-        if (this._isPossibleLongPress && DateTime.UtcNow >= this._longPressTriggerTime)
+        if (this._isPossibleLongPress && this.LongPressAction is not null && DateTime.UtcNow >= this._longPressTriggerTime)
         {
             // Clearing _isPossibleLongPress through OnEndGesture makes this branch fire once per
             // press, and it also undoes the shrink before the action runs.
