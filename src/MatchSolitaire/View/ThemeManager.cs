@@ -410,7 +410,7 @@ namespace MatchSolitaire.View
 
             // Slots are filled by index, not by the number in the sprite name. For example, slot 4
             // holds "journey_tile6".
-            JourneyTileTextures = new TextureAsset[11];
+            JourneyTileTextures = new TextureAsset[10];
             JourneyTileTextures[0] = JourneyTilesSpritesheetTexture.CreateSprite("journey_tile1", new Rectangle(660, 0, 660, 340));
             JourneyTileTextures[1] = JourneyTilesSpritesheetTexture.CreateSprite("journey_tile2", new Rectangle(1320, 0, 660, 340));
             JourneyTileTextures[2] = JourneyTilesSpritesheetTexture.CreateSprite("journey_tile3", new Rectangle(0, 340, 660, 340));
