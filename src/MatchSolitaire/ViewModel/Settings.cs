@@ -1805,6 +1805,10 @@ namespace MatchSolitaire.ViewModel
 		/// </summary>
 		void SetFlags(StateFlags flags, bool set)
 		{
+			if (!_initialized)
+			{
+				Initialize();
+			}
 			var originalStateFlags = _stateFlags;
 			if (set)
 			{
@@ -1823,6 +1827,10 @@ namespace MatchSolitaire.ViewModel
 
 		bool HasFlags(StateFlags flags)
 		{
+			if (!_initialized)
+			{
+				Initialize();
+			}
 			// True only when every bit in the mask is set.
 			return ((_stateFlags & flags) == flags);
 		}
