@@ -145,8 +145,9 @@ namespace NorreTo.Advertising
 		private void OnStatusChanged(AdEventArgs e)
 		{
 			// We need to switch back to the game thread as user's callback will be on it.
+			// Run synchronously, so the handler runs on the game thread, which completes the task.
 			GameBase.Instance.ContinueOnGameThreadAsync()
-				.ContinueWith((result) => StatusChanged?.Invoke(this, e));
+				.ContinueWith((result) => StatusChanged?.Invoke(this, e), TaskContinuationOptions.ExecuteSynchronously);
 		}
 
 		#region Interstitial Ad
@@ -160,8 +161,8 @@ namespace NorreTo.Advertising
 
 			EnsureInitializeAsync().ContinueWith((result) =>
 			{
-				// A faulted initialization is dropped silently, and no load is attempted.
-				if (result.IsCompletedSuccessfully)
+				// A faulted or failed initialization is dropped silently, and no load is attempted.
+				if (result.IsCompletedSuccessfully && result.Result)
 				{
 					InterstitialAdRetryPolicy.StartOrContinue(
 						0x_3FBD_8047,
@@ -269,7 +270,7 @@ namespace NorreTo.Advertising
 			{
 				EnsureInitializeAsync().ContinueWith((result) =>
 				{
-					if (result.IsCompletedSuccessfully)
+					if (result.IsCompletedSuccessfully && result.Result)
 					{
 						RewardedAdRetryPolicy.StartOrContinue(
 							0x_E1B7_B7F9,
@@ -398,7 +399,7 @@ namespace NorreTo.Advertising
 		{
 			EnsureInitializeAsync().ContinueWith((result) =>
 			{
-				if (result.IsCompletedSuccessfully)
+				if (result.IsCompletedSuccessfully && result.Result)
 				{
 					_provider?.LoadBannerAd();
 				}
