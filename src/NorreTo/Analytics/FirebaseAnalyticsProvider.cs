@@ -136,10 +136,15 @@ namespace NorreTo.Analytics
 			var e = new FirebaseAnalyticsEvent("rate_content")
 				.SetParameter(FirebaseAnalytics.Param.ContentType, contentCategory)
 				.SetParameter(FirebaseAnalytics.Param.ItemId, contentName);
-			// ratingValue is not written to the bundle; only ratingName is added when present.
+			// ratingName and ratingValue are each added only when present.
 			if (ratingName != null)
 			{
 				e.SetParameter("rating_name", ratingName);
+			}
+
+			if (ratingValue.HasValue)
+			{
+				e.SetParameter(FirebaseAnalytics.Param.Value, ratingValue.Value);
 			}
 
 			LogEvent(e);
