@@ -313,7 +313,7 @@ namespace NorreTo.Game
 
     /// <summary>
     /// Compares only language codes, so en-US and en-GB count as the same culture; if either
-    /// culture is unset the localized path is always tried.
+    /// culture is unset this reports false.
     /// </summary>
     bool IsDefaultCulture
     {
@@ -339,7 +339,7 @@ namespace NorreTo.Game
     internal T Load<T>(Asset asset)
     {
       T value;
-      if (asset.IsLocalized && !IsDefaultCulture)
+      if (asset.IsLocalized && this.CultureInfo != null && !IsDefaultCulture)
       {
         var originalKey = GetAssetKey(asset.Name);
 
