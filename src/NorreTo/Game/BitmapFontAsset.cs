@@ -130,7 +130,7 @@ namespace NorreTo.Game
 					var position2 = new Vector2(stringX + region.XOffset * scale.X, stringY + region.YOffset * scale.Y);
 					if (rotation != 0)
 					{ 
-						position2 = Vector2.Transform(position2, rotationMatrix); 
+						position2 = Vector2.Transform(position2 - position, rotationMatrix) + position; 
 					}
 					spriteBatch.Draw(region.Texture, position2, region.SourceRectangle, color, rotation, Vector2.Zero, scale, effects, layerDepth);
 					stringX += region.XAdvance * scale.X;
