@@ -528,6 +528,6 @@ public class HorizontalScrollController : Control
 				}
 			}
 		}
-		return true;
+		return found;
 	}
 }
