@@ -306,7 +306,7 @@ namespace NorreTo.Game.Controls
             {
                 Rectangle textBounds = new Rectangle(
                 (int)(Padding.Left + ShadowOffset.X),
-                (int)(textOrigin.Y * (bounds.Height - height) + ShadowOffset.Y),
+                (int)(Padding.Top + textOrigin.Y * (bounds.Height - Padding.Vertical - height) + ShadowOffset.Y),
                 (int)(bounds.Width - Padding.Horizontal), (int)height);
                 foreach (var lineInfo in lineInfos)
                 {
@@ -321,7 +321,7 @@ namespace NorreTo.Game.Controls
             {
                 Rectangle textBounds = new Rectangle(
                 (int)Padding.Left,
-                (int)(textOrigin.Y * (bounds.Height - height)),
+                (int)(Padding.Top + textOrigin.Y * (bounds.Height - Padding.Vertical - height)),
                 (int)(bounds.Width - Padding.Horizontal), (int)height);
                 foreach (var lineInfo in lineInfos)
                 {
