@@ -157,9 +157,9 @@ public class TextBox : Control
             return;
         }
 
+        _isEditing = false;
         PlatformEndEdit();
 
-        _isEditing = false;
         AfterEndEdit?.Invoke(this, EventArgs.Empty);
     }
 
@@ -194,7 +194,7 @@ public class TextBox : Control
         if (scaledWidth > textPositionBounds.Width) {
             // Text wider than the padded box is shrunk by one uniform factor; with Scale 1, 300
             // pixels of text in a 200-pixel box gives 0.667.
-            textScale = new Vector2(textPositionBounds.Width / (measure.X * textScale.X));
+            textScale = new Vector2(textPositionBounds.Width / measure.X);
             scaledWidth = measure.X * textScale.X;
         }
         var scaledHeight = measure.Y * textScale.Y;
