@@ -105,7 +105,7 @@ namespace NorreTo.Game.Controls
                 var size = new Size(RenderBounds.Width / 2 - 4, RenderBounds.Height - 4);
                 var position = new Vector2(
                     x: RenderBounds.X + 2 + ButtonOrigin.X * (RenderBounds.Width - size.Width - 4),
-                    y: 2);
+                    y: RenderBounds.Y + 2);
                 context.DrawTexture(ButtonImage,
                     new Rectangle((int)position.X, (int)position.Y, size.Width, size.Height),
                     Color.White);
