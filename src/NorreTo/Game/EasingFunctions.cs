@@ -181,8 +181,8 @@ public class BackEase : EasingFunctionBase
     /// <inheritdoc />
     protected override float EaseInCore(float normalizedTime)
     {
-        // t²((1.70158 + t)t - 1.70158) is negative for small t, giving the overshoot below zero,
+        // t²((1.70158 + 1)t - 1.70158) is negative for small t, giving the overshoot below zero,
         // and equals 1 at t = 1.
-        return normalizedTime * normalizedTime * (((1.70158f + normalizedTime) * normalizedTime) - 1.70158f);
+        return normalizedTime * normalizedTime * (((1.70158f + 1f) * normalizedTime) - 1.70158f);
     }
 }
