@@ -18,6 +18,7 @@ namespace NorreTo.Game
 
         private bool _enabled;
         private bool _stopping;
+        private bool _ducked;
 
         private SongAsset _song;
 
@@ -178,12 +179,10 @@ namespace NorreTo.Game
                     MediaPlayer.Volume = Volume;
                 }
 
-                // _stopping was cleared above, so a song still fading out reads as Playing here
-                // and is kept rather than restarted; only its volume is brought back up.
-                if (State == MusicServiceState.Stopped)
+                // _stopping was cleared above, so a song still fading out reads as Playing here; it
+                // is kept when it is the song asked for, and any other song is started instead.
+                if (State == MusicServiceState.Stopped || MediaPlayer.Queue.ActiveSong != mediaSong)
                 {
-                    /* Hold the song until it actually finishes playing then release it so its lifetime is managed as tightly as possible. */
-                    _song = song;
                     MediaPlayer.IsRepeating = loop;
                     MediaPlayer.Play(mediaSong, startPosition);
                 }
@@ -191,6 +190,9 @@ namespace NorreTo.Game
                 {
                     MediaPlayer.Resume();
                 }
+
+                /* Hold the song until it actually finishes playing then release it so its lifetime is managed as tightly as possible. */
+                _song = song;
             }
             else
             {
@@ -237,6 +239,7 @@ namespace NorreTo.Game
         public void Duck(bool duck)
         {
             _volumeAnimation.Stop();
+            _ducked = duck;
             if (duck)
             {
                 // Fixed at a tenth of full volume, 0.1.
@@ -292,11 +295,12 @@ namespace NorreTo.Game
             }
             else
             {
-                // With no fade running, the player is set back to full volume whenever its volume
+                // With no fade running, the player is set back to full or ducked volume whenever its volume
                 // differs.
-                if (MediaPlayer.Volume != Volume)
+                var targetVolume = _ducked ? Volume * 0.1f : Volume;
+                if (MediaPlayer.Volume != targetVolume)
                 {
-                    MediaPlayer.Volume = Volume;
+                    MediaPlayer.Volume = targetVolume;
                 }
             }
         }
