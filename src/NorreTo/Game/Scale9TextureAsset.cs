@@ -57,6 +57,7 @@ namespace NorreTo.Game
 				{
 					_texture.Dispose();
 					_texture = null;
+					_drawInfo = null;
 					ContentManager.Unload(Name);
 				}
 			}
