@@ -246,9 +246,9 @@ namespace NorreTo.Game
     {
       this._volume = volume;
 
-      // A child has no SoundEffect of its own, so the parent check sends it down the pooled path
-      // even when the parent is dynamic and its _soundEffect is null.
-      if (this._soundEffect != null || this._parent != null)
+      // A child has no SoundEffect of its own, so it takes the pooled path only when its parent
+      // has one, and the looping path when the parent is dynamic.
+      if (this._soundEffect != null || (this._parent != null && this._parent._soundEffect != null))
       {
         var instance = this.GetInstance();
 
@@ -276,7 +276,7 @@ namespace NorreTo.Game
           }
         }
       }
-      else if (this._loopingSoundEffect != null)
+      else if (this._loopingSoundEffect != null || (this._parent != null && this._parent._loopingSoundEffect != null))
       {
         var loopingInstance = this.GetLoopingInstance();
 
@@ -460,6 +460,11 @@ namespace NorreTo.Game
     /// </summary>
     public override void Unload()
     {
+      lock (this._syncObject)
+      {
+        this._fadingInstances.Clear();
+      }
+
       foreach (var instance in this._instances)
       {
         instance.Dispose();
