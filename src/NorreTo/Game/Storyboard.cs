@@ -17,7 +17,7 @@ namespace NorreTo.Game
 
 			// When looping, the tick wraps within the storyboard length: with base 100, 30 frames
 			// and current 135, the tick is 105.
-			if (RepeatForever)
+			if (RepeatForever && StoryboardManager.CurrentTickCount + randomPlayOffset >= baseTickCount)
 				tick = ((StoryboardManager.CurrentTickCount - baseTickCount + randomPlayOffset) % frameCount) + baseTickCount;
 			else
 				tick = StoryboardManager.CurrentTickCount + randomPlayOffset;
@@ -115,6 +115,7 @@ namespace NorreTo.Game
 			// Pooled storyboards are reused, so every field a previous run set is reassigned here.
 			Name = unique_name;
 			OnCompleteFunction = on_complete_action;
+			OnBeginFunction = null;
 			StateObject = state_object;
 			RepeatForever = repeat_forever;
 			callbackFunction = callback_function;
