@@ -98,10 +98,9 @@ namespace NorreTo.Game
 				else
 				{
 					Matrix matrix1 = Matrix.CreateTranslation(-textOrigin.X * (scale.X * _measure.X), -textOrigin.Y * (scale.Y * _measure.Y), 0f);
-					Matrix matrix2 = Matrix.CreateRotationZ(-rotationInRadians);
-					// The position is moved into the text's rotated frame before the origin offset
-					// is applied.
-					vector2 = Vector2.Transform(position, matrix2 * matrix1);
+					Matrix matrix2 = Matrix.CreateRotationZ(rotationInRadians);
+					// The origin offset is rotated with the text and then added to the position.
+					vector2 = position + Vector2.Transform(Vector2.Zero, matrix1 * matrix2);
 				}
 
 				_font.DrawString(spriteBatch, _text, vector2, color, rotationInRadians, Vector2.Zero, scale, SpriteEffects.None, 0.0f);
