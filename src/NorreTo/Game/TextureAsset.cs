@@ -261,7 +261,7 @@ namespace NorreTo.Game
 				{
 					AlphaDestinationBlend = Blend.Zero, 
 					ColorDestinationBlend = Blend.Zero, 
-					AlphaSourceBlend = Blend.SourceAlpha, 
+					AlphaSourceBlend = Blend.DestinationAlpha, 
 					ColorSourceBlend = Blend.DestinationColor
 				});
 
