@@ -15,6 +15,7 @@ namespace NorreTo.Game
         public TextureSprite(TextureAsset texture)
         {
             _texture = texture;
+            UpdateDrawParameters();
         }
 
         public TextureAsset Texture {
