@@ -66,9 +66,9 @@ namespace NorreTo.Library
                 return false;
             }
 
-            // This compares against a raw value, not another Optional; it throws if T is a
-            // reference type holding null.
-            return _value.Equals(other);
+            // This compares against a raw value, not another Optional; a held null equals
+            // nothing here.
+            return _value != null && _value.Equals(other);
         }
 
         public override int GetHashCode()
@@ -78,7 +78,7 @@ namespace NorreTo.Library
                 return 0;
             }
 
-            return _value.GetHashCode();
+            return _value == null ? 0 : _value.GetHashCode();
         }
 
         public override string ToString()
@@ -88,7 +88,7 @@ namespace NorreTo.Library
                 return "";
             }
 
-            return _value.ToString();
+            return _value == null ? "" : _value.ToString();
         }
 
         /// <summary>
