@@ -8,6 +8,9 @@ namespace NorreTo.Sharing
     /// </summary>
     internal interface IStartActivity
     {
+        /// <summary>
+        /// The task result reports whether the activity was started.
+        /// </summary>
         public Task<bool> StartActivityAsync(Intent intent);
     }
 }
