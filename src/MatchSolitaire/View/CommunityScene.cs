@@ -28,44 +28,44 @@ namespace MatchSolitaire.View
 			base.Load();
 
 			{
-				string s0 = LocalizableString.Localize("CHAT");
+				string text = LocalizableString.Localize("CHAT");
 				
-				string s1 = LocalizableString.Localize("CHAT ON DISCORD");
+				string caption = LocalizableString.Localize("CHAT ON DISCORD");
 
-				AddButton(s0, s1, Theme.DiscordIconTexture, () => { UriNavigator.NavigateToUrl("https://discord.gg/example"); });
+				AddButton(text, caption, Theme.DiscordIconTexture, () => { UriNavigator.NavigateToUrl("https://discord.gg/example"); });
 			}
 
 			{
-				string s0 = LocalizableString.Localize("FOLLOW");
+				string text = LocalizableString.Localize("FOLLOW");
 
-				string s1 = LocalizableString.Localize("FIND US ON FACEBOOK");
+				string caption = LocalizableString.Localize("FIND US ON FACEBOOK");
 
-				AddButton(s0, s1, Theme.FacebookIconTexture, () => { UriNavigator.NavigateToUrl("https://facebook.com/examplegames"); });
+				AddButton(text, caption, Theme.FacebookIconTexture, () => { UriNavigator.NavigateToUrl("https://facebook.com/examplegames"); });
 			}
 
 			{
-				string s0 = LocalizableString.Localize("INVITE");
+				string text = LocalizableString.Localize("INVITE");
 
-				string s1 = LocalizableString.Localize("100 FREE COINS");
+				string caption = LocalizableString.Localize("100 FREE COINS");
 
 				// SafeAsync wraps the async handler so it can be used as a plain button action.
-				AddButton(s0, s1, Theme.InviteIconTexture, SafeAsync.Action(InviteButton_Tapped));
+				AddButton(text, caption, Theme.InviteIconTexture, SafeAsync.Action(InviteButton_Tapped));
 			}
 
 			{
-				string s0 = LocalizableString.Localize("GIFT");
+				string text = LocalizableString.Localize("GIFT");
 
-				string s1 = LocalizableString.Localize("SEND A GIFT");
+				string caption = LocalizableString.Localize("SEND A GIFT");
 				
-				AddButton(s0, s1, Theme.GiftIconTexture, GiftButton_Tapped);
+				AddButton(text, caption, Theme.GiftIconTexture, GiftButton_Tapped);
 			}
 
 			{
-				string s0 = LocalizableString.Localize("REDEEM");
+				string text = LocalizableString.Localize("REDEEM");
 
-				string s1 = LocalizableString.Localize("REDEEM A GIFT");
+				string caption = LocalizableString.Localize("REDEEM A GIFT");
 
-				AddButton(s0, s1, Theme.RedeemIconTexture, () => { RedeemButton_Tapped(); });
+				AddButton(text, caption, Theme.RedeemIconTexture, () => { RedeemButton_Tapped(); });
 			}
 
 			{

@@ -143,9 +143,9 @@ namespace MatchSolitaire.View
 					// runs, so that any restart starts at that level. The collectible is queued
 					// last, after the saves have been cleared.
 					Journey.Main.DifficultyLevel = 1;
-					var s2 = Settings.Instance.GetJourneySettings(Journey.Main.SaveName);
-					s2 = s2.SetFurthestLevel(4).SetCurrentLevel(4);
-					Journey.Main.UpdateSettings(s2);
+					var journeySettings = Settings.Instance.GetJourneySettings(Journey.Main.SaveName);
+					journeySettings = journeySettings.SetFurthestLevel(4).SetCurrentLevel(4);
+					Journey.Main.UpdateSettings(journeySettings);
 					InitializeDemoJourney(true);
 					CollectibleSelector.Instance.QueueNextCollectible(Collectible.BasketballGiraffe);
 					break;

@@ -127,12 +127,12 @@ namespace NorreTo.Game
 				var region = bitmapFont.GetCharacterRegion(codePoint);
 				if (region != null)
 				{
-					var position2 = new Vector2(stringX + region.XOffset * scale.X, stringY + region.YOffset * scale.Y);
+					var glyphPosition = new Vector2(stringX + region.XOffset * scale.X, stringY + region.YOffset * scale.Y);
 					if (rotation != 0)
 					{ 
-						position2 = Vector2.Transform(position2 - position, rotationMatrix) + position; 
+						glyphPosition = Vector2.Transform(glyphPosition - position, rotationMatrix) + position; 
 					}
-					spriteBatch.Draw(region.Texture, position2, region.SourceRectangle, color, rotation, Vector2.Zero, scale, effects, layerDepth);
+					spriteBatch.Draw(region.Texture, glyphPosition, region.SourceRectangle, color, rotation, Vector2.Zero, scale, effects, layerDepth);
 					stringX += region.XAdvance * scale.X;
 				}
 
@@ -159,10 +159,10 @@ namespace NorreTo.Game
 				var region = bitmapFont.GetCharacterRegion(codePoint);
 				if (region != null)
 				{
-					var position2 = new Vector2(stringX + region.XOffset * scale.X, stringY + region.YOffset * scale.Y);
+					var glyphPosition = new Vector2(stringX + region.XOffset * scale.X, stringY + region.YOffset * scale.Y);
 					
 					attributes.MoveNext();
-					spriteBatch.Draw(region.Texture, position2, region.SourceRectangle, attributes.Color * opacity, rotation, origin, scale, effects, layerDepth);
+					spriteBatch.Draw(region.Texture, glyphPosition, region.SourceRectangle, attributes.Color * opacity, rotation, origin, scale, effects, layerDepth);
 					stringX += region.XAdvance * scale.X;
 				}
 

@@ -88,22 +88,22 @@ namespace NorreTo.Game
 		{
 			if (spriteBatch != null && CanDraw())
 			{
-				Vector2 vector2;
+				Vector2 drawPosition;
 				if (rotationInRadians == 0)
 				{
 					// The origin is a fraction of the scaled size: an origin of 0.5 with 200 px
 					// wide text shifts the draw point left by 100 px.
-					vector2 = new Vector2(position.X - textOrigin.X * (scale.X * _measure.X), position.Y - textOrigin.Y * (scale.Y * _measure.Y));
+					drawPosition = new Vector2(position.X - textOrigin.X * (scale.X * _measure.X), position.Y - textOrigin.Y * (scale.Y * _measure.Y));
 				}
 				else
 				{
-					Matrix matrix1 = Matrix.CreateTranslation(-textOrigin.X * (scale.X * _measure.X), -textOrigin.Y * (scale.Y * _measure.Y), 0f);
-					Matrix matrix2 = Matrix.CreateRotationZ(rotationInRadians);
+					Matrix originTranslation = Matrix.CreateTranslation(-textOrigin.X * (scale.X * _measure.X), -textOrigin.Y * (scale.Y * _measure.Y), 0f);
+					Matrix rotationMatrix = Matrix.CreateRotationZ(rotationInRadians);
 					// The origin offset is rotated with the text and then added to the position.
-					vector2 = position + Vector2.Transform(Vector2.Zero, matrix1 * matrix2);
+					drawPosition = position + Vector2.Transform(Vector2.Zero, originTranslation * rotationMatrix);
 				}
 
-				_font.DrawString(spriteBatch, _text, vector2, color, rotationInRadians, Vector2.Zero, scale, SpriteEffects.None, 0.0f);
+				_font.DrawString(spriteBatch, _text, drawPosition, color, rotationInRadians, Vector2.Zero, scale, SpriteEffects.None, 0.0f);
 			}
 		}
 
