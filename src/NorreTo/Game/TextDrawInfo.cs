@@ -97,10 +97,10 @@ namespace NorreTo.Game
 				}
 				else
 				{
-					Matrix originTranslation = Matrix.CreateTranslation(-textOrigin.X * (scale.X * _measure.X), -textOrigin.Y * (scale.Y * _measure.Y), 0f);
+					Vector2 originOffset = new Vector2(-textOrigin.X * (scale.X * _measure.X), -textOrigin.Y * (scale.Y * _measure.Y));
 					Matrix rotationMatrix = Matrix.CreateRotationZ(rotationInRadians);
 					// The origin offset is rotated with the text and then added to the position.
-					drawPosition = position + Vector2.Transform(Vector2.Zero, originTranslation * rotationMatrix);
+					drawPosition = position + Vector2.Transform(originOffset, rotationMatrix);
 				}
 
 				_font.DrawString(spriteBatch, _text, drawPosition, color, rotationInRadians, Vector2.Zero, scale, SpriteEffects.None, 0.0f);
