@@ -41,6 +41,14 @@ namespace NorreTo.Game
             get { return 1.0f; }
         }
 
+        /// <summary>
+        /// Fixed at a tenth of full volume, 0.1.
+        /// </summary>
+        private float DuckedVolume
+        {
+            get { return Volume * 0.1f; }
+        }
+
         public bool Enabled
         {
             get { return _enabled; }
@@ -242,8 +250,7 @@ namespace NorreTo.Game
             _ducked = duck;
             if (duck)
             {
-                // Fixed at a tenth of full volume, 0.1.
-                MediaPlayer.Volume = Volume * 0.1f;
+                MediaPlayer.Volume = DuckedVolume;
             }
             else
             {
@@ -297,7 +304,7 @@ namespace NorreTo.Game
             {
                 // With no fade running, the player is set back to full or ducked volume whenever its volume
                 // differs.
-                var targetVolume = _ducked ? Volume * 0.1f : Volume;
+                var targetVolume = _ducked ? DuckedVolume : Volume;
                 if (MediaPlayer.Volume != targetVolume)
                 {
                     MediaPlayer.Volume = targetVolume;
