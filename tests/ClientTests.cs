@@ -372,7 +372,7 @@ namespace MatchSolitaire.Tests
                 JobsMenuTests.TapButton(game, send, "4");
                 JobsMenuTests.TapButton(game, send, "0");
                 coins = Journey.Main.CoinCount;
-                var sendButton = Descendants(send).OfType<TextButton>().Single(button => button.Text == "SEND");
+                var sendButton = JobsMenuTests.Button(send, "SEND");
                 var at = sendButton.ToViewportPosition(sendButton.RenderBounds.Center.ToVector2());
                 using var printed = new JobsMenuTests.PrintedOutput();
                 for (int tap = 0; tap < 2; tap++)

@@ -339,7 +339,7 @@ namespace MatchSolitaire.Tests
             RunFrames(game, 30);
         }
 
-        private static TextButton Button(Scene scene, string text) => Descendants(scene).OfType<TextButton>().Single(button => button.Text == text);
+        internal static TextButton Button(Scene scene, string text) => Descendants(scene).OfType<TextButton>().Single(button => button.Text == text);
 
         internal static void TapButton(GameMain game, Scene scene, string text) => TapControl(game, Button(scene, text));
 
