@@ -107,6 +107,14 @@ namespace MatchSolitaire.Tests
             Assert.True(solver.Solve(game));
             Assert.True(game.IsComplete);
             byte[] solution = SolutionEncoding.Default.ToBytes(game, null);
+
+            // Allowed a second solution, the search goes on for a shorter one and plays that.
+            var shorter = CardGame.Create(parameters);
+            shorter.Generate(7);
+            solver.MaxSolutionCount = 2;
+            Assert.True(solver.Solve(shorter));
+            Assert.True(shorter.IsComplete);
+            Assert.True(shorter.MoveCount < game.MoveCount, $"{shorter.MoveCount} < {game.MoveCount}");
             Assert.Equal(game.MoveCount, SolutionEncoding.Default.FromBytes(game, solution).Count());
 
             var fresh = CardGame.Create(parameters);

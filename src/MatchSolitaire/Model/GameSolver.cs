@@ -303,11 +303,6 @@ namespace MatchSolitaire.Model
                 if (game.IsComplete)
                 {
                     solutionCount++;
-                    if (solutionCount >= MaxSolutionCount)
-                    {
-                        //  Short circuit return
-                        break;
-                    }
 
                     //  Remember this solution as the best and update
                     //  the remaining number of turns to try to 1 less
@@ -331,6 +326,12 @@ namespace MatchSolitaire.Model
                     }
 
                     LastResult = FormattableString.Invariant($"Solution: {game} Steps: {game.MoveCount} Elapsed: {elapsed:d\\:hh\\:mm\\:ss} Visited: {visited.Count:n0} Queue: {pendingStates.Count:n0} Iterations: {iterations:n0} Score: {moveScore:n0}/{maxScore} Allocated: {AllocatedResources / 1048576:n0}MB Hint: {_bestHint} Solution: {bestSolutionString}");
+
+                    if (solutionCount >= MaxSolutionCount)
+                    {
+                        //  Short circuit return
+                        break;
+                    }
                 }
                 else
                 {
