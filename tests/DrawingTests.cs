@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -125,6 +126,22 @@ namespace MatchSolitaire.Tests
                 Assert.True(sound.IsPlaying);
                 SoundPlayerQueue.Default.Stop();
                 Assert.False(sound.IsPlaying);
+            });
+        }
+
+        [Fact]
+        public void LevelTileDrawsItsRatingStars()
+        {
+            Host.Invoke(game =>
+            {
+                // The levels page (Home's third), where each tile shows its rating in a row of stars.
+                JobsHomeTests.ShowHomePage(game, 2);
+                var tile = GameTestHost.Descendants(MatchSolitaire.View.SceneManager.JourneyStartScene).OfType<MatchSolitaire.View.AdventureTileView>().Last();
+
+                var pixels = Render(game, 330, 170, context => tile.Draw(context, new GameTime()));
+
+                // The fifth star's middle, and the same row past the stars.
+                Assert.NotEqual(pixels[30 * 330 + 300], pixels[30 * 330 + 162]);
             });
         }
 

@@ -265,6 +265,7 @@ namespace MatchSolitaire.View
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
+            _spriteBatch.Update(gameTime);
         }
 
         public override void Draw(DrawContext context, GameTime gameTime)
@@ -325,6 +326,8 @@ namespace MatchSolitaire.View
                         scale,
                         sourceBounds: overlaySourceArea);
                 }
+
+                _spriteBatch.Draw(context, gameTime);
 
                 if (_statisticsLine1TextInfo.Text != null)
                 {
