@@ -309,6 +309,40 @@ namespace MatchSolitaire.Tests
             Assert.True(expected > 0);
             Assert.Equal(expected, reward.CoinReward);
             Assert.False((await Client.TryClaimRewardAsync(eventId)).Success);
+
+            // A new player past level 50 picks a team from Home's event button; the overlay then
+            // shown closes on a tap outside it.
+            NewInstall();
+            var host = GameTestHost.Instance;
+            Settings.Instance.IsGameClientDisabled = false;
+            host.Invoke(game =>
+            {
+                var journey = Journey.Main;
+                var home = SceneManager.JourneyStartScene;
+                try
+                {
+                    journey.UpdateSettings(Settings.Instance.GetJourneySettings(journey.SaveName).SetFurthestLevel(60).SetCurrentLevel(60));
+                    JobsHomeTests.ShowHomePage(game, 1);
+                    var eventButton = Descendants(home).OfType<EventButton>().Single();
+                    RunUntil(game, () => eventButton.Visible, "the event button shows");
+                    JobsMenuTests.TapControl(game, eventButton);
+                    var eventView = Descendants(home).OfType<EventView>().Single();
+                    RunUntil(game, () => { CloseHomeBubble(game, eventView); return home.ModalControl == eventView; }, "the teams are shown");
+                    JobsMenuTests.TapControl(game, Descendants(home).OfType<TextButton>().First(button => button.Visible && button.Text.StartsWith("TEAM")));
+                    RunUntil(game, () => events.HasSelectedTeam, "a team is joined");
+                    RunFrames(game, 30);
+                    RunUntil(game, () => { CloseHomeBubble(game, eventView); return home.ModalControl == eventView; }, "the event is shown");
+                    Tap(game, eventView, new Microsoft.Xna.Framework.Vector2(-20, -20));
+                    RunFrames(game, 10);
+                    Assert.False(eventView.Visible);
+                    Assert.NotSame(eventView, home.ModalControl);
+                }
+                finally
+                {
+                    journey.UpdateSettings(Settings.Instance.GetJourneySettings(journey.SaveName).SetFurthestLevel(GameTestHost.JourneyLevel).SetCurrentLevel(GameTestHost.JourneyLevel));
+                    GoHome(game);
+                }
+            });
         }
 
         [Fact]

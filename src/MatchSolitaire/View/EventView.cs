@@ -308,15 +308,13 @@ namespace MatchSolitaire.View
          Visible = true;
          this.EnableButtons(true);
 
-         SafeAsync.Invoke(UpdateView());
+         // The completion source is created before UpdateView starts, so a Hide from UpdateState's
+         // final branch completes it and ShowAsync returns at once.
+         var tcs = _tcs = new TaskCompletionSource<bool>();
 
-         // The completion source is created after UpdateView has been started but before awaiting
-         // it. UpdateView reaches Hide only synchronously through UpdateState's final branch, and
-         // in that case _tcs is still null, so Hide finds nothing to complete and ShowAsync then
-         // waits until a later Hide or Cancel.
-         _tcs = new TaskCompletionSource<bool>();
+         SafeAsync.Invoke(UpdateView());
          
-         await _tcs.Task;
+         await tcs.Task;
       }
 
       private async Task UpdateView()
@@ -326,8 +324,12 @@ namespace MatchSolitaire.View
          await ShowHint();
          
          // The modal is registered only after any first-time hints have been awaited, so the
-         // instruction dialogs are shown before the overlay takes the modal slot.
-         this.Scene!.SetModalControl(this, true, this.Theme.ControlBackgroundColor, animateBlur: true);
+         // instruction dialogs are shown before the overlay takes the modal slot; an overlay that
+         // UpdateState has hidden is not registered.
+         if (this.Visible)
+         {
+            this.Scene!.SetModalControl(this, true, this.Theme.ControlBackgroundColor, animateBlur: true);
+         }
       }
 
       private async Task ShowHint()
@@ -613,8 +615,10 @@ namespace MatchSolitaire.View
 
          if (await EventManager.Instance.TrySelectTeam(teamId))
          {
-            // After a successful selection the view is rebuilt, which moves it to the ticket
-            // screen and shows that step's first-time hint.
+            // After a successful selection the buttons and close permission are restored and the
+            // view is rebuilt, which moves it to the ticket screen and shows that step's first-time
+            // hint.
+            this.EnableButtons(true);
             SafeAsync.Invoke(this.UpdateView());
          }
          else
