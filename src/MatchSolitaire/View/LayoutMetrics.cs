@@ -8,13 +8,14 @@ namespace MatchSolitaire.View
     /// </summary>
     internal abstract class LayoutMetrics
     {
-        /// <summary>
-        /// Defaults to portrait until orientation is known; reassigned on startup and orientation
-        /// change.
-        /// </summary>
-        public static LayoutMetrics Current = LayoutMetrics.Portrait;
         public static readonly LayoutMetrics LandscapeRight = new LandscapeLayoutMetrics();
         public static readonly LayoutMetrics Portrait = new PortraitLayoutMetrics();
+
+        /// <summary>
+        /// Defaults to portrait until orientation is known; reassigned on startup and orientation
+        /// change. Declared after Portrait, whose initializer must have run first.
+        /// </summary>
+        public static LayoutMetrics Current = LayoutMetrics.Portrait;
 
         /// <summary>
         /// Virtual scene size is set by each subclass; the shared limits are the same for both
