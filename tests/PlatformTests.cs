@@ -172,5 +172,23 @@ namespace MatchSolitaire.Tests
 
             Assert.True(await provider.ShowRewardedAdAsync().WaitAsync(TimeSpan.FromSeconds(20)));
         }
+
+        [Fact]
+        public async Task BannerLoadedTwiceBeforeTheUiThreadRunsAppearsOnce()
+        {
+            var provider = new AdMobAdProvider();
+            int appeared = 0;
+            provider.BannerAdWillAppear += (sender, view) => Interlocked.Increment(ref appeared);
+
+            provider.LoadBannerAd();
+            provider.LoadBannerAd();
+            // Both loads, queued on the UI thread, run before this.
+            var drained = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Activity.RunOnUiThread(() => drained.SetResult(true));
+            await drained.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            provider.UnloadBannerAd();
+
+            Assert.Equal(1, appeared);
+        }
     }
 }

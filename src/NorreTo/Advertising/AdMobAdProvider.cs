@@ -631,14 +631,15 @@ namespace NorreTo.Advertising
 
 		public void LoadBannerAd()
 		{
-			// Only one banner exists at a time; call UnloadBannerAd before loading another.
-			if (_bannerView != null)
-			{
-				return;
-			}
-
 			Context.RunOnUiThread(() =>
 			{
+				// Only one banner exists at a time; call UnloadBannerAd before loading another.
+				// Checked on the UI thread, after any queued load or unload has run.
+				if (_bannerView != null)
+				{
+					return;
+				}
+
 				var adSize = GetBannerAdSize();
 
 				_bannerView = new AdView(Context);
