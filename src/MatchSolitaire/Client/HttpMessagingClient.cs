@@ -281,11 +281,13 @@ namespace MatchSolitaire.Client
                         }
 
                         // Redirects are not followed automatically; a 302 is answered by posting
-                        // the same bytes once more to the same URI. This second post carries the
-                        // same session header, and a further redirect is treated as an error below.
+                        // the same bytes once more to the location it names, relative to the
+                        // request URI. This second post carries the same session header, and a
+                        // further redirect is treated as an error below.
                         if (httpResponse.StatusCode == HttpStatusCode.Found)
                         {
                             Trace.Write("Redirect");
+                            var redirectUri = new Uri(requestUri, httpResponse.Headers.Location);
                             httpResponse.Dispose();
                             content.Dispose();
 
@@ -295,7 +297,7 @@ namespace MatchSolitaire.Client
                             {
                                 content.Headers.Add("X-HCP-SessionInfo", encodedEncryptedSessionParams);
                             }
-                            httpResponse = await _client.PostAsync(requestUri, content);
+                            httpResponse = await _client.PostAsync(redirectUri, content);
                         }
 
                         // Any status other than 200 throws, which the catch below turns into a
