@@ -327,11 +327,13 @@ namespace MatchSolitaire.Tests
                     RunUntil(game, () => eventButton.Visible, "the event button shows");
                     JobsMenuTests.TapControl(game, eventButton);
                     var eventView = Descendants(home).OfType<EventView>().Single();
-                    RunUntil(game, () => { CloseHomeBubble(game, eventView); return home.ModalControl == eventView; }, "the teams are shown");
+                    // Any first-time hint is closed as a player would; the overlay takes the input after it.
+                    Func<bool> eventViewTakesInput = () => { CloseHomeBubble(game, eventView); return home.ModalControl == eventView; };
+                    RunUntil(game, eventViewTakesInput, "the teams are shown");
                     JobsMenuTests.TapControl(game, Descendants(home).OfType<TextButton>().First(button => button.Visible && button.Text.StartsWith("TEAM")));
                     RunUntil(game, () => events.HasSelectedTeam, "a team is joined");
                     RunFrames(game, 30);
-                    RunUntil(game, () => { CloseHomeBubble(game, eventView); return home.ModalControl == eventView; }, "the event is shown");
+                    RunUntil(game, eventViewTakesInput, "the event is shown");
                     Tap(game, eventView, new Microsoft.Xna.Framework.Vector2(-20, -20));
                     RunFrames(game, 10);
                     Assert.False(eventView.Visible);

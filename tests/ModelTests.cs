@@ -107,6 +107,7 @@ namespace MatchSolitaire.Tests
             Assert.True(solver.Solve(game));
             Assert.True(game.IsComplete);
             byte[] solution = SolutionEncoding.Default.ToBytes(game, null);
+            Assert.Equal(game.MoveCount, SolutionEncoding.Default.FromBytes(game, solution).Count());
 
             // Allowed a second solution, the search goes on for a shorter one and plays that.
             var shorter = CardGame.Create(parameters);
@@ -115,7 +116,6 @@ namespace MatchSolitaire.Tests
             Assert.True(solver.Solve(shorter));
             Assert.True(shorter.IsComplete);
             Assert.True(shorter.MoveCount < game.MoveCount, $"{shorter.MoveCount} < {game.MoveCount}");
-            Assert.Equal(game.MoveCount, SolutionEncoding.Default.FromBytes(game, solution).Count());
 
             var fresh = CardGame.Create(parameters);
             fresh.Generate(7);
